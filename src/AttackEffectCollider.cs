@@ -106,6 +106,9 @@ public class AttackEffectCollider : MonoBehaviour
             Debug.LogError("[AttackEffectCollider] RhythmManager not found in the scene!");
         }
 
+        // 音楽再生用AudioSourceを取得
+        musicAudioSource = FindMusicAudioSource();
+
         // NoteComparerを取得
         if (noteComparer == null)
         {
@@ -226,24 +229,24 @@ public class AttackEffectCollider : MonoBehaviour
         // AttackEffectColliderの設定を取得
         if (attackEffectPrefab.GetComponent<AttackEffectCollider>() != null)
         {
-            // This 10 is a local constant and is independent of baseStaminaCost and
-            // SetStaminaCost.
-            float baseCost = 10f;  // デフォルトのベースコスト
+            // Starts from baseStaminaCost (set by SetStaminaCost); the result is kept in
+            // currentStaminaCost for GetStaminaCost.
+            float baseCost = baseStaminaCost;  // ベースコスト
             switch (judgement)
             {
                 case RhythmManager.RhythmJudgement.Perfect:
-                    return baseCost * perfectTimingStaminaCostMultiplier;
+                    return currentStaminaCost = baseCost * perfectTimingStaminaCostMultiplier;
                 case RhythmManager.RhythmJudgement.Bad:
-                    return baseCost * badTimingStaminaCostMultiplier;
+                    return currentStaminaCost = baseCost * badTimingStaminaCostMultiplier;
                 case RhythmManager.RhythmJudgement.Miss:
-                    return baseCost * missTimingStaminaCostMultiplier;
+                    return currentStaminaCost = baseCost * missTimingStaminaCostMultiplier;
                 default:
-                    return baseCost;
+                    return currentStaminaCost = baseCost;
             }
         }
 
         Debug.LogWarning("AttackEffectColliderが見つかりません。デフォルトのスタミナ消費を使用します。");
-        return 10f;  // プレハブにAttackEffectColliderがない場合のデフォルト値
+        return currentStaminaCost = 10f;  // プレハブにAttackEffectColliderがない場合のデフォルト値
     }
 
     /// <summary>
@@ -493,8 +496,7 @@ public class AttackEffectCollider : MonoBehaviour
     {
         float calculatedDamage = 2f;
         
-        // The switch reads the currentJudgement field, which is set through SetRhythmJudgement.
-        switch (currentJudgement)
+        switch (judgement)
         {
             case RhythmManager.RhythmJudgement.Perfect:
                 calculatedDamage = baseDamage * perfectDamageMultiplier;

@@ -198,7 +198,9 @@ public class MidiRhythmLoader : MonoBehaviour
 
     public List<Note> GetNotes()
     {
-        return new List<Note>();
+        return musicScore
+            .Select(n => new Note { StartTime = n.StartTime, MidiNote = GetNoteNumberFromName(n.NoteName) })
+            .ToList();
     }
 
     void Awake()

@@ -8,7 +8,7 @@ using Melanchall.DryWetMidi.Interaction;
 /// Places one signal marker per score note on the timeline and reacts to each signal by spawning a
 /// random effect and playing a random hit sound at this object's position.
 /// </summary>
-public class MidiTimelineSync : MonoBehaviour
+public class MidiTimelineSync : MonoBehaviour, INotificationReceiver
 {
     [Header("MIDI同期設定")]
     public MidiRhythmLoader rhythmLoader;
@@ -32,22 +32,21 @@ public class MidiTimelineSync : MonoBehaviour
             return;
         }
 
-        // タイムラインのセットアップ
-        SetupTimeline();
-
         // MIDIファイルが指定されている場合はロード
         if (!string.IsNullOrEmpty(midiFilePath))
         {
             rhythmLoader.SetMidiFilePath(midiFilePath);
         }
+
+        // タイムラインのセットアップ
+        SetupTimeline();
     }
 
     // 各ノートで評価するイベント
     private void SetupTimeline()
     {
         SignalTrack signalTrack = musicSyncTimeline.CreateTrack<SignalTrack>();
-        // The score is read before the file path below is assigned, so markers come from whatever
-        // score the loader already holds.
+        // Start hands the loader midiFilePath first, so markers come from that file's score.
         foreach (MidiRhythmLoader.NoteEvent noteEvent in rhythmLoader.GetMusicScore())
         {
             // SignalEmitter は 指定した時間にシグナルを送信

@@ -395,14 +395,13 @@ public class PdAttackEffectCollider : MonoBehaviour
             return;
         }
 
-        // ノックバック方向の計算を確実に行う
-        Vector2 knockbackDirection = CalculateKnockbackDirection(other.transform);
+        // ノックバック方向の計算を確実に行う（単位ベクトル）
+        Vector2 knockbackDirection = CalculateKnockbackDirection(other.transform).normalized;
         
         // タイミングに応じてノックバック力を調整
         float timingMultiplier = GetKnockbackMultiplierByTiming(currentTiming);
-        // The direction already carries knockbackForce times the multiplier, so the multiplier is
-        // applied twice: Perfect with force 10 gives a vector of length 10 * 1.5 * 10 * 1.5 = 225,
-        // and no clamping happens on this path.
+        // The direction is a unit vector, so the force is applied once and then clamped: Perfect
+        // with force 10 pushes with 15.
         float adjustedKnockbackForce = knockbackForce * timingMultiplier;
 
         // デバッグログ
@@ -412,7 +411,7 @@ public class PdAttackEffectCollider : MonoBehaviour
         Debug.Log($"- Timing Multiplier: {timingMultiplier}");
 
         // ノックバック適用
-        targetRigidbody.AddForce(knockbackDirection * adjustedKnockbackForce, ForceMode2D.Impulse);
+        ApplyKnockback(targetRigidbody, knockbackDirection, adjustedKnockbackForce);
     }
 
     // Gizmos描画

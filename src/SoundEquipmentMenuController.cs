@@ -549,6 +549,7 @@ public class SoundEquipmentMenuController : MonoBehaviour
         LoadAvailableEquipmentPrefabs();
         AutoDetectUIComponents();
         SetupWasdButtons();
+        SetupPlayerPrefabButtons();
         SetupStartGameButton();
         // Makes the button non-interactable until the selections are complete, overriding the
         // interactable=true set by the setup calls before it.
@@ -732,7 +733,7 @@ public class SoundEquipmentMenuController : MonoBehaviour
     }
 
     /// <summary>
-    /// Not called from Start. Player prefab buttons stay unwired unless this is called elsewhere.
+    /// Called from Start once AutoDetectUIComponents has found the buttons.
     /// </summary>
     private void SetupPlayerPrefabButtons()
     {

@@ -43,22 +43,8 @@ namespace Chord
 
                 foreach (var midiNote in channelNotes)
                 {
-                    int noteValue = ConvertPitchToNoteValue(midiNote.pitch);
-                    
-                    // beatPosition and duration are in measures, not beats: a note 192 ticks after
-                    // the measure start gets 0.5, and a 96-tick note lasts 0.25.
-                    Note note = new Note
-                    {
-                        note = noteValue,
-                        beatPosition = (midiNote.startTime - measureStartTime) / 384f, // 4/4拍子前提: 1小節=4拍
-                        duration = midiNote.duration / 384f
-                    };
-
-                    // The note is added before the boundary check, so the note that crosses 384
-                    // ticks closes the current measure and belongs to it, with a beatPosition of 1
-                    // or more.
-                    currentMeasureNotes.Add(note);
-
+                    // The boundary check comes before the note is added, so the note that crosses
+                    // 384 ticks closes the current measure and opens the next one at beatPosition 0.
                     // A measure only closes when a note arrives; a gap of 800 ticks still yields a
                     // single measure ending at that note, not two.
                     if (midiNote.startTime - measureStartTime >= 384f) // 4拍経ったら新しい小節
@@ -78,6 +64,19 @@ namespace Chord
                         measureStartTime = midiNote.startTime;
                         currentMeasureNotes.Clear();
                     }
+
+                    int noteValue = ConvertPitchToNoteValue(midiNote.pitch);
+                    
+                    // beatPosition and duration are in measures, not beats: a note 192 ticks after
+                    // the measure start gets 0.5, and a 96-tick note lasts 0.25.
+                    Note note = new Note
+                    {
+                        note = noteValue,
+                        beatPosition = (midiNote.startTime - measureStartTime) / 384f, // 4/4拍子前提: 1小節=4拍
+                        duration = midiNote.duration / 384f
+                    };
+
+                    currentMeasureNotes.Add(note);
                 }
 
                 // 最後の小節処理

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using MusicalNoteExtended = MidiRhythmLoader.NoteName;
 
 namespace Chord
 {
@@ -75,9 +76,8 @@ namespace Chord
             {
                 foreach (var note in measure.notes)
                 {
-                    // The same measure length scales the start time but not the end time: a note
-                    // at 0.5 in a 384-tick measure starts at 192 yet ends only duration later,
-                    // with duration still in measure units.
+                    // The measure length scales both the start and the end: a note at 0.5 lasting
+                    // 0.25 in a 384-tick measure runs from 192 to 288.
                     var noteEvent = new NoteEvent
                     {
                         note = new MusicalNote(
@@ -90,7 +90,7 @@ namespace Chord
                         duration = note.duration,
                         velocity = note.velocity,
                         startTime = currentMeasureStartTime + note.beatPosition * (measure.endTime - measure.startTime),
-                        endTime = currentMeasureStartTime + note.beatPosition * (measure.endTime - measure.startTime) + note.duration,
+                        endTime = currentMeasureStartTime + (note.beatPosition + note.duration) * (measure.endTime - measure.startTime),
                         pitch = ((MusicalNoteExtended)note.note).ToString()
                     };
                     events.Add(noteEvent);
@@ -112,7 +112,7 @@ namespace Chord
             return GetNoteEvents()
                .Where(note =>
                     note.startTime <= currentTime &&
-                    note.startTime + note.duration >= currentTime)
+                    note.endTime >= currentTime)
                .ToList();
         }
 

@@ -76,7 +76,7 @@ namespace ChordGame.Enemies
             }
             originalScale = transform.localScale;
             currentState = EnemyState.Idle;
-            midiRhythmLoader = new MidiRhythmLoader();
+            midiRhythmLoader = FindFirstObjectByType<MidiRhythmLoader>();
             // Notes are read once; later changes in the loader's list are not seen.
             cachedNotes = midiRhythmLoader.GetNotes(); // MIDIノートリストを初期化
         }

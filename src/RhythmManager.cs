@@ -9,14 +9,26 @@ using System.Collections.Generic;
 /// 2. bgmAudioSourceにBGM再生用のAudioSourceを設定
 /// 3. 必要に応じてjudgementToleranceを調整
 /// </summary>
-public class RhythmGameController : MonoBehaviour
+public class RhythmManager : MonoBehaviour
 {
+    public enum RhythmTiming
+    {
+        Perfect, Good, Ok, Miss
+    }
+
+    public enum RhythmJudgement
+    {
+        None, Perfect, Good, Bad, Miss
+    }
+
     [Header("MIDI関連")]
     [Tooltip("MIDIリズムローダー")]
     public MidiRhythmLoader midiRhythmLoader;
     
     [Tooltip("BGMのAudioSource")]
     public AudioSource bgmAudioSource;
+
+    public AudioSource BGMSource => bgmAudioSource;
     
     [Header("ゲームプレイ設定")]
     [Tooltip("判定の許容範囲（秒）")]
@@ -31,6 +43,13 @@ public class RhythmGameController : MonoBehaviour
     
     private int currentCombo = 0;
     private int maxCombo = 0;
+    // 最新のスペース入力の判定（最初の入力まではNone）
+    private RhythmJudgement latestJudgement = RhythmJudgement.None;
+
+    public RhythmJudgement GetLatestRhythmJudgement()
+    {
+        return latestJudgement;
+    }
 
     private void Start() 
     {
@@ -156,6 +175,7 @@ public class RhythmGameController : MonoBehaviour
     /// <param name="note">ヒットした音符</param>
     private void HandlePerfectHit(MidiRhythmLoader.NoteEvent note)
     {
+        latestJudgement = RhythmJudgement.Perfect;
         currentCombo++;
         // maxCombo only rises. A miss resets currentCombo alone.
         maxCombo = Mathf.Max(currentCombo, maxCombo);
@@ -172,6 +192,7 @@ public class RhythmGameController : MonoBehaviour
     /// <param name="note">ヒットした音符</param>
     private void HandleGoodHit(MidiRhythmLoader.NoteEvent note)
     {
+        latestJudgement = RhythmJudgement.Good;
         currentCombo++;
         maxCombo = Mathf.Max(currentCombo, maxCombo);
         
@@ -186,6 +207,7 @@ public class RhythmGameController : MonoBehaviour
     /// </summary>
     private void HandleMiss()
     {
+        latestJudgement = RhythmJudgement.Miss;
         currentCombo = 0;
         
         if (enableDebugLogging)

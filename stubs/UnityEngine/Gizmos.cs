@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine: Gizmos, editor-only drawing; nothing is drawn.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+
+        public static void DrawWireCube(Vector3 center, Vector3 size)
+        {
+        }
+
+        public static void DrawWireSphere(Vector3 center, float radius)
+        {
+        }
+
+        public static void DrawRay(Vector3 from, Vector3 direction)
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine: ScriptableObject, a data asset.
+namespace UnityEngine
+{
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
+    }
+}
