@@ -25,6 +25,9 @@ namespace ChordGame.Example
             AudioClip music = Clip("GameMusic", SongLength(midiPath)), hit = Clip("Hit", 0.2f), click = Clip("Click", 0.1f), hover = Clip("Hover", 0.1f);
             GameObject hitEffect = Prefab("HitEffect", sprite);
             hitEffect.AddComponent<EffectAutoDestroy>();
+            GameObject enemyAttack = Prefab("EnemyAttack", sprite);
+            enemyAttack.AddComponent<PolygonCollider2D>().isTrigger = true;
+            enemyAttack.AddComponent<EffectAutoDestroy>();
             GameObject[] equipment =
             {
                 Equipment("PianoC", 60, false, sprite, hit, hitEffect), Equipment("GuitarE", 64, false, sprite, hit, hitEffect),
@@ -49,7 +52,7 @@ namespace ChordGame.Example
             enemy.layer = EnemyLayer;
             enemy.AddComponent<SpriteRenderer>().sprite = sprite;
             Inspector.Set(enemy.AddComponent<EnemyHealth>(), ("damageEffectPrefab", hitEffect), ("damageSound", hit), ("deathSound", hit));
-            Inspector.Set(enemy.AddComponent<EnemyMovement>(), ("attackEffectPrefab", hitEffect));
+            Inspector.Set(enemy.AddComponent<EnemyMovement>(), ("attackEffectPrefab", enemyAttack));
             enemy.AddComponent<Rigidbody2D>().gravityScale = 0f;
             enemy.AddComponent<BoxCollider2D>();
 
