@@ -38,6 +38,7 @@ namespace ChordGame.Example
             GameObject player = EngineHost.CreatePrefab("Player");
             player.tag = "Player";
             Slider healthBar = Child<Slider>(player, "HealthBar");
+            healthBar.fillRect = (RectTransform)Child<Image>(healthBar.gameObject, "Fill").transform;
             Text healthText = Child<Text>(player, "HealthText");
             player.AddComponent<SpriteRenderer>().sprite = sprite;
             var controller = player.AddComponent<PlayerController>();

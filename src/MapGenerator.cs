@@ -144,8 +144,8 @@ public class MapGenerator : MonoBehaviour
         Vector2 currentPos = start;
         Vector2 targetPos = end;
 
-        // Each step moves one unit, bent up to 30 degrees by Perlin noise. The loop ends once it
-        // is within 0.5 of the target.
+        // Each step moves one unit (no further than the target), bent up to 30 degrees by Perlin
+        // noise. The loop ends once it is within 0.5 of the target.
         while (Vector2.Distance(currentPos, targetPos) > 0.5f)
         {
             Vector2 direction = (targetPos - currentPos).normalized;
@@ -153,7 +153,7 @@ public class MapGenerator : MonoBehaviour
             float noiseValue = Mathf.PerlinNoise(currentPos.x * 0.1f, currentPos.y * 0.1f) * 2 - 1;
             direction = Quaternion.Euler(0, 0, noiseValue * 30) * direction;
 
-            currentPos += direction;
+            currentPos += direction * Mathf.Clamp01(Vector2.Distance(currentPos, targetPos));
 
             Vector2Int tilePos = new Vector2Int(Mathf.RoundToInt(currentPos.x), Mathf.RoundToInt(currentPos.y));
 

@@ -263,16 +263,16 @@ public class MidiRhythmLoader : MonoBehaviour
                     {
                         // 時間の変換（秒単位）
                         var timeSpan = TimeConverter.ConvertTo<MetricTimeSpan>(note.Time, tempoMap);
-                        // Time and length are converted separately through the same tempo map so
-                        // both reflect tempo changes at their own positions.
-                        var durationSpan = TimeConverter.ConvertTo<MetricTimeSpan>(note.Length, tempoMap);
+                        // The length is measured from the note's own start, so it reflects tempo
+                        // changes at that position.
+                        var durationSpan = TimeConverter.ConvertTo<MetricTimeSpan>(note.Time + note.Length, tempoMap);
 
                         // NoteEventの作成
                         var noteEvent = new NoteEvent
                         {
                             NoteName = note.NoteName.ToString(),
                             StartTime = (float)timeSpan.TotalSeconds,  // 秒単位の時間を使用
-                            Duration = (float)durationSpan.TotalSeconds,  // 秒単位の持続時間を使用
+                            Duration = (float)(durationSpan.TotalSeconds - timeSpan.TotalSeconds),  // 秒単位の持続時間を使用
                             Velocity = (byte)note.Velocity,
                             Channel = (byte)note.Channel,
                             IsPlayed = false

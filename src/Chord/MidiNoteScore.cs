@@ -73,7 +73,8 @@ namespace Chord
                     {
                         note = noteValue,
                         beatPosition = (midiNote.startTime - measureStartTime) / 384f, // 4/4拍子前提: 1小節=4拍
-                        duration = midiNote.duration / 384f
+                        duration = midiNote.duration / 384f,
+                        velocity = midiNote.velocity
                     };
 
                     currentMeasureNotes.Add(note);

@@ -1,0 +1,271 @@
+// Tests of the game world and menus: enemy movement, camera, note light, map, start menu, navigation, sound equipment menu, pixelation.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using ChordGame.Enemies;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace ChordGame.Tests
+{
+    public class WorldTests
+    {
+        // One C4 at beat 2: 1.0 s into the song.
+        private static string OneNote() => Midi.Write((2f, 60, 100));
+
+        private static Transform Player => GameObject.FindGameObjectWithTag("Player").transform;
+
+        private static float Distance(Component c) => Vector2.Distance(c.transform.position, Player.position);
+
+        private static string State(EnemyMovement enemy) => Game.Field<object>(enemy, "currentState").ToString();
+
+        private static float Apart(Vector3 a, Vector3 b) => (float)System.Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z));
+
+        private static Vector2Int Cell(Transform t) => new Vector2Int(Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.y));
+
+        // The map's tiles as drawn: floor (plain and special) and wall cells.
+        private static (HashSet<Vector2Int> floor, HashSet<Vector2Int> special, HashSet<Vector2Int> walls) Tiles(MapGenerator map)
+        {
+            List<Transform> tiles = map.transform.Cast<Transform>().ToList();
+            HashSet<Vector2Int> Named(string name) => tiles.Where(t => t.name == name + "(Clone)").Select(Cell).ToHashSet();
+            HashSet<Vector2Int> special = Named("SpecialTile");
+            return (Named("FloorTile").Union(special).ToHashSet(), special, Named("WallTile"));
+        }
+
+        private static HashSet<Vector2Int> Cells(RectInt r) =>
+            Enumerable.Range(r.x, r.width).SelectMany(x => Enumerable.Range(r.y, r.height).Select(y => new Vector2Int(x, y))).ToHashSet();
+
+        private static Vector2Int[] Neighbours(Vector2Int c) =>
+            new[] { new Vector2Int(c.x + 1, c.y), new Vector2Int(c.x - 1, c.y), new Vector2Int(c.x, c.y + 1), new Vector2Int(c.x, c.y - 1) };
+
+        [Fact]
+        public void EnemyChasesThePlayerDashesJumpsAndAttacksOnANoteAndShrinksBeforeItsOwnAttack()
+        {
+            using var game = new Game(OneNote(), "GameScene");
+            EnemyMovement[] enemies = Game.FindAll<EnemyMovement>().OrderBy(Distance).ToArray();
+            EnemyMovement near = enemies.First(), far = enemies.Last();
+            Assert.True(Distance(near) <= 3f && Distance(far) > 10f);
+
+            float start = Distance(far);
+            EngineHost.Wait(0.5f);
+            Assert.Equal(start - 2f * 0.5f, Distance(far), 1);
+            Assert.Equal("PreparingAttack", State(near));
+            Assert.Equal(0.5f, near.transform.localScale.x, 3);
+
+            EngineHost.Wait(0.3f);
+            Vector3 beforeNote = far.transform.position;
+            float before = Distance(far);
+            EngineHost.Wait(0.5f);
+            // Dash of 4 units toward the player on the note, then chasing again
+            Assert.InRange(before - Distance(far), 4f, 4.6f);
+            Assert.Equal(5f, far.GetComponent<Rigidbody2D>().linearVelocity.y);
+            Assert.Contains(Game.FindAll<Transform>(), t => t.name == "EnemyAttack(Clone)" && Vector2.Distance(t.position, beforeNote) < 0.5f);
+            Assert.Equal("Cooldown", State(near));
+            Assert.Equal(1f, near.transform.localScale.x, 3);
+            // One attack each (near: its prepared attack; far: the note), though the note matches for many frames
+            Assert.Equal(2, Regex.Matches(game.Log, "が攻撃しました").Count);
+            Assert.Contains("攻撃がクールダウン中です", game.Log);
+        }
+
+        [Fact]
+        public void CameraKeepsWithTheMovedPlayerAndShakesOnANoteThenReturns()
+        {
+            using var game = new Game(OneNote(), "GameScene");
+            Transform camera = Game.Find<Camera>().transform;
+            EngineHost.Wait(0.3f);
+            // The scene puts the camera at the origin; it has been drawn toward the player since
+            Assert.True(Vector2.Distance(camera.position, Player.position) < Vector2.Distance(Vector2.zero, Player.position) - 0.5f);
+            Vector3 offset = camera.position - Player.position;
+            Player.position += new Vector3(3f, 2f, 0f);
+            EngineHost.Wait(0.5f);
+            // Centring on the player is left out: CameraShaker pins the camera to its start offset
+            Assert.Equal(offset.x, camera.position.x - Player.position.x, 2);
+            Assert.Equal(offset.y, camera.position.y - Player.position.y, 2);
+            Assert.Equal(-10f, camera.position.z, 3);
+
+            EngineHost.Wait(0.15f);
+            float shake = Apart(camera.position - Player.position, offset);
+            Assert.InRange(shake, 0.001f, 0.3f);
+            EngineHost.Wait(0.3f);
+            Assert.Equal(0f, Apart(camera.position - Player.position, offset), 3);
+        }
+
+        [Fact]
+        public void NoteLightFlashesInTheNotesColourAndDecays()
+        {
+            using var game = new Game(OneNote(), "GameScene");
+            Light2D light = Game.Find<MidiNoteLight>().noteReactiveLight;
+            EngineHost.Wait(0.8f);
+            Assert.Equal(0f, light.intensity);
+            for (int frame = 0; frame < 30 && light.intensity == 0f; frame++) EngineHost.Step();
+            float flash = light.intensity;
+            Assert.InRange(flash, 1.6f, 2f);
+            EngineHost.Step();
+            Assert.True(light.intensity < flash);
+            EngineHost.Wait(0.3f);
+            // Going out is left out: the light stops at about a third of the flash
+            Assert.True(light.intensity < 0.8f);
+            // Note 60 gives hue 60/127: (0, 1, 0.835); the colour moves there from white
+            Assert.Equal(1f, light.color.g, 3);
+            Assert.InRange(light.color.r, 0f, 0.6f);
+            Assert.InRange(light.color.b, 0.84f, 0.95f);
+        }
+
+        [Fact]
+        public void MapHasConnectedRoomsSpecialTilesWallsAndSpawnsOnFloor()
+        {
+            using var game = new Game(null, "GameScene");
+            var map = Game.Find<MapGenerator>();
+            var (floor, special, walls) = Tiles(map);
+            List<RectInt> rooms = Game.Field<List<RectInt>>(map, "rooms");
+
+            Assert.True(rooms.Count >= 2);
+            Assert.All(rooms, r => Assert.Subset(floor, Cells(r)));
+            Assert.Contains(floor, c => !rooms.Any(r => Cells(r).Contains(c)));
+            // Corridors join all floor into one region (diagonal steps count)
+            var reached = new HashSet<Vector2Int> { floor.First() };
+            var queue = new Queue<Vector2Int>(reached);
+            while (queue.Count > 0)
+            {
+                Vector2Int c = queue.Dequeue();
+                for (int dx = -1; dx <= 1; dx++)
+                    for (int dy = -1; dy <= 1; dy++)
+                        if (floor.Contains(new Vector2Int(c.x + dx, c.y + dy)) && reached.Add(new Vector2Int(c.x + dx, c.y + dy))) queue.Enqueue(new Vector2Int(c.x + dx, c.y + dy));
+            }
+            Assert.Equal(floor.Count, reached.Count);
+            Assert.NotEmpty(special);
+            Assert.NotEmpty(walls);
+
+            Assert.Contains(Cell(Player), floor);
+            Vector2Int[] spawners = Game.FindAll<EnemyMovement>().Select(e => Cell(e.transform)).ToArray();
+            Assert.Equal(map.numberOfEnemySpawners, spawners.Distinct().Count());
+            Assert.All(spawners, s => Assert.Contains(s, floor));
+        }
+
+        [Theory]
+        [InlineData(6, 1)] // rooms chained by corridors
+        [InlineData(1, 1)] // one room, no corridor
+        [InlineData(6, 3)] // corridors widened along x
+        public void MapWallsCloseEveryFloorTile(int roomCount, int corridorWidth)
+        {
+            using var game = new Game(null, "GameScene");
+            var map = Game.Find<MapGenerator>();
+            (map.roomCount, map.corridorWidth) = (roomCount, corridorWidth);
+            map.GenerateMap();
+            EngineHost.Step();
+            var (floor, _, walls) = Tiles(map);
+
+            Assert.Equal(map.FloorTiles.Count, floor.Count);
+            Assert.Empty(floor.Intersect(walls));
+            Assert.All(floor, c => Assert.All(Neighbours(c), n => Assert.True(floor.Contains(n) || walls.Contains(n), $"{n} next to floor {c}")));
+            Assert.All(walls, w => Assert.Contains(Neighbours(w), floor.Contains));
+        }
+
+        [Fact]
+        public void StartMenuFadesInSoundsOnHoverAndClickStartsAndQuits()
+        {
+            using var game = new Game();
+            CanvasGroup group = Game.Find<CanvasGroup>();
+            Assert.True(group.alpha < 0.1f);
+            EngineHost.Wait(0.25f);
+            Assert.InRange(group.alpha, 0.4f, 0.6f);
+            EngineHost.Wait(0.3f);
+            Assert.Equal(1f, group.alpha);
+
+            Assert.True(EngineHost.Click("StartButton"));
+            Assert.Contains("[Log] [Audio] PlayOneShot Hover", game.Log);
+            Assert.Contains("[Log] [Audio] PlayOneShot Click", game.Log);
+            Assert.Equal("SoundEquipmentMenu", SceneManager.GetActiveScene().name);
+
+            game.Load("StartMenu");
+            EngineHost.Step();
+            Assert.False(EngineHost.HasQuit);
+            Assert.True(EngineHost.Click("QuitButton"));
+            Assert.True(EngineHost.HasQuit);
+        }
+
+        [Fact]
+        public void NavigationButtonsRestartTheGameAndReturnToTheStartMenu()
+        {
+            using var game = new Game(null, "GameScene");
+            MapGenerator first = Game.Find<MapGenerator>();
+            Assert.True(EngineHost.Click("RestartButton"));
+            EngineHost.Step();
+            Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
+            Assert.True(first == null);
+            Assert.NotNull(Game.Find<MapGenerator>());
+
+            Assert.True(EngineHost.Click("StartMenuButton"));
+            Assert.Equal("StartMenu", SceneManager.GetActiveScene().name);
+            Assert.NotNull(Game.Find<MenuController>());
+            Assert.Null(Game.Find<MapGenerator>());
+        }
+
+        [Fact]
+        public void EquipmentMenuEquipsEachKeyAndStartsTheGameWithThatEquipment()
+        {
+            using var game = new Game(null, "SoundEquipmentMenu");
+            GameObject panel = Game.Find<SoundEquipmentMenuController>().prefabSelectionPanel;
+            PlayerController menuPlayer = Game.Find<PlayerController>();
+            // Not the player prefab's own order (PianoC, GuitarE, BassG, LockOnA), so the choice shows in the game
+            string[] chosen = { "BassG", "LockOnA", "PianoC", "GuitarE" };
+            string[] keyButtons = { "1WButton", "2AButton", "3SButton", "4DButton" };
+            Assert.True(EngineHost.Click("PlayerPrefab_0"));
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.True(EngineHost.Click(keyButtons[i]));
+                Assert.True(panel.activeSelf);
+                Assert.True(EngineHost.Click("EquipButton_" + chosen[i]));
+                Assert.False(panel.activeSelf);
+            }
+            string[] Equipped(PlayerController p) =>
+                new[] { p.upwardAttackEffectPrefab, p.leftAttackEffectPrefab, p.downwardAttackEffectPrefab, p.rightAttackEffectPrefab }.Select(g => g.name).ToArray();
+            Assert.Equal(chosen, Equipped(menuPlayer));
+
+            Assert.True(EngineHost.Click("StartButton"));
+            EngineHost.Step(2);
+            Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(new[] { "A", "D", "S", "W" }, EquipmentSettingsManager.Instance.GetAllEquipSlotPrefabs().Keys.OrderBy(k => k));
+            Assert.Equal(chosen, Equipped(Player.GetComponent<PlayerController>()));
+        }
+
+        [Theory]
+        [InlineData("", "W A S D")] // Start disabled by the check made when the menu opens
+        [InlineData("WD", "A S")]   // choosing the player enables Start; the click itself is refused
+        public void EquipmentMenuRefusesStartListingWhatIsMissing(string equippedKeys, string missing)
+        {
+            using var game = new Game(null, "SoundEquipmentMenu");
+            foreach (char key in equippedKeys)
+            {
+                Assert.True(EngineHost.Click(new[] { "1WButton", "2AButton", "3SButton", "4DButton" }["WASD".IndexOf(key)]));
+                Assert.True(EngineHost.Click("EquipButton_PianoC"));
+            }
+            if (equippedKeys == "") Assert.False(EngineHost.Click("StartButton"));
+            else
+            {
+                Assert.True(EngineHost.Click("PlayerPrefab_0"));
+                Assert.True(EngineHost.Click("StartButton"));
+            }
+            EngineHost.Step();
+
+            Assert.Equal("SoundEquipmentMenu", SceneManager.GetActiveScene().name);
+            TextMeshProUGUI error = Game.FindAll<TextMeshProUGUI>().Single(t => t.name == "ErrorText");
+            Assert.True(error.gameObject.activeInHierarchy);
+            Assert.Equal("ゲーム開始前に以下を選択してください:\n- " + string.Join("\n- ", missing.Split(' ').Select(k => k + "キーの装備")), error.text);
+        }
+
+        [Fact]
+        public void PixelationSetsThePixelSizeOnItsMaterialEachFrame()
+        {
+            using var game = new Game(null, "GameScene");
+            PixelationEffect effect = Game.Find<PixelationEffect>();
+            Assert.Equal(8f, effect.pixelationMaterial.GetFloat("_PixelSize"));
+            effect.pixelSize = 20f;
+            EngineHost.Step();
+            Assert.Equal(20f, effect.pixelationMaterial.GetFloat("_PixelSize"));
+        }
+    }
+}
