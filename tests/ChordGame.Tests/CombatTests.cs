@@ -23,14 +23,6 @@ namespace ChordGame.Tests
             while (Music.time < seconds) EngineHost.Step();
         }
 
-        // Presses Space so that RhythmManager judges it at about this music time.
-        private static void PressSpaceAt(float seconds)
-        {
-            PlayUntil(seconds - 1f / 60f - 0.005f);
-            EngineHost.Press(KeyCode.Space);
-            EngineHost.Step();
-        }
-
         // The enemy the map spawned farthest from the player, once the enemies have started.
         private static EnemyHealth FarEnemy()
         {
@@ -144,7 +136,7 @@ namespace ChordGame.Tests
         {
             using var game = new Game(null, "GameScene");
             EnemyHealth enemy = FarEnemy();
-            PressSpaceAt(0.5f);
+            Game.PressSpaceAt(0.5f);
             EffectBeside(Player.upwardAttackEffectPrefab, enemy);
             EngineHost.Step();
 
@@ -164,7 +156,7 @@ namespace ChordGame.Tests
         {
             using var game = new Game(null, "GameScene");
             EnemyHealth enemy = FarEnemy();
-            if (pressAt > 0f) PressSpaceAt(pressAt);
+            if (pressAt > 0f) Game.PressSpaceAt(pressAt);
             GameObject effect = EffectBeside(Player.upwardAttackEffectPrefab, enemy);
             Game.Call<object>(effect.GetComponent<AttackEffectCollider>(), "OnTriggerEnter2D", enemy.GetComponent<Collider2D>());
 

@@ -36,15 +36,6 @@ namespace ChordGame.Tests
             return path;
         }
 
-        // Presses Space so that it is judged in the first frame whose BGM time reaches time.
-        private static RhythmManager.RhythmJudgement PressSpaceAt(RhythmManager rhythm, float time)
-        {
-            while (rhythm.bgmAudioSource.time + Time.deltaTime < time - 0.001f) EngineHost.Step();
-            EngineHost.Press(KeyCode.Space);
-            EngineHost.Step();
-            return rhythm.GetLatestRhythmJudgement();
-        }
-
         private static int Count(string log, string text) => log.Split('\n').Count(l => l.Contains(text));
 
         private static int Clones() => Game.FindAll<Transform>().Count(t => Equipment.Contains(t.gameObject.name));
@@ -110,12 +101,12 @@ namespace ChordGame.Tests
             var rhythm = Game.Find<RhythmManager>();
             Assert.Equal(RhythmManager.RhythmJudgement.None, rhythm.GetLatestRhythmJudgement());
 
-            Assert.Equal(RhythmManager.RhythmJudgement.Perfect, PressSpaceAt(rhythm, 0.5f));
+            Assert.Equal(RhythmManager.RhythmJudgement.Perfect, Game.PressSpaceAt(0.5f));
             Assert.Contains("パーフェクト！ コンボ: 1", game.Log);
             // 4 frames late for the note at 1 s: outside the 0.05 s perfect window, inside the 0.1 s window.
-            Assert.Equal(RhythmManager.RhythmJudgement.Good, PressSpaceAt(rhythm, 1f + 4f / 60f));
+            Assert.Equal(RhythmManager.RhythmJudgement.Good, Game.PressSpaceAt(1f + 4f / 60f));
             Assert.Contains("グッド！ コンボ: 2", game.Log);
-            Assert.Equal(RhythmManager.RhythmJudgement.Miss, PressSpaceAt(rhythm, 1.25f));
+            Assert.Equal(RhythmManager.RhythmJudgement.Miss, Game.PressSpaceAt(1.25f));
             Assert.Contains("ミス！ コンボリセット", game.Log);
 
             rhythm.EndGame();
@@ -127,7 +118,7 @@ namespace ChordGame.Tests
         {
             // Notes at 0.5 s and 0.6 s, both in the window of a press at 0.583 s: the second is within the perfect window.
             using var game = new Game(Midi.Write((1f, 60, 100), (1.2f, 64, 100)), "GameScene");
-            Assert.Equal(RhythmManager.RhythmJudgement.Perfect, PressSpaceAt(Game.Find<RhythmManager>(), 0.58f));
+            Assert.Equal(RhythmManager.RhythmJudgement.Perfect, Game.PressSpaceAt(0.58f));
         }
 
         [Fact]
@@ -135,10 +126,10 @@ namespace ChordGame.Tests
         {
             using var game = new Game(Midi.Write((1f, 60, 100), (2f, 64, 100), (4f, 67, 100)), "GameScene");
             var rhythm = Game.Find<RhythmManager>();
-            PressSpaceAt(rhythm, 0.5f);
-            PressSpaceAt(rhythm, 1f);
-            PressSpaceAt(rhythm, 1.5f);
-            Assert.Equal(RhythmManager.RhythmJudgement.Perfect, PressSpaceAt(rhythm, 2f));
+            Game.PressSpaceAt(0.5f);
+            Game.PressSpaceAt(1f);
+            Game.PressSpaceAt(1.5f);
+            Assert.Equal(RhythmManager.RhythmJudgement.Perfect, Game.PressSpaceAt(2f));
             Assert.EndsWith("パーフェクト！ コンボ: 1", game.Log.Split('\n').Last(l => l.Contains("コンボ")).Trim());
             rhythm.EndGame();
             Assert.Contains("ゲーム終了。最大コンボ: 2", game.Log);
