@@ -41,9 +41,6 @@ namespace ChordGame.Example
             healthBar.fillRect = (RectTransform)Child<Image>(healthBar.gameObject, "Fill").transform;
             Text healthText = Child<Text>(player, "HealthText");
             player.AddComponent<SpriteRenderer>().sprite = sprite;
-            var controller = player.AddComponent<PlayerController>();
-            (controller.upwardAttackEffectPrefab, controller.leftAttackEffectPrefab, controller.downwardAttackEffectPrefab, controller.rightAttackEffectPrefab) =
-                (equipment[0], equipment[1], equipment[2], equipment[3]);
             Inspector.Set(player.AddComponent<PlayerHealth>(), ("healthSlider", healthBar), ("healthText", healthText), ("damageSounds", new[] { hit }));
             player.AddComponent<Rigidbody2D>().gravityScale = 0f;
             player.AddComponent<BoxCollider2D>();
@@ -104,6 +101,10 @@ namespace ChordGame.Example
                 var noteLight = lightObject.AddComponent<MidiNoteLight>();
                 noteLight.noteReactiveLight = lightObject.AddComponent<Light2D>();
 
+                var controller = new GameObject("PlayerController").AddComponent<PlayerController>();
+                (controller.upwardAttackEffectPrefab, controller.leftAttackEffectPrefab, controller.downwardAttackEffectPrefab, controller.rightAttackEffectPrefab) =
+                    (equipment[0], equipment[1], equipment[2], equipment[3]);
+
                 var intervalObject = new GameObject("IntervalText", typeof(RectTransform));
                 intervalObject.AddComponent<TextMeshProUGUI>();
                 var display = intervalObject.AddComponent<IntervalDisplay>();
@@ -112,6 +113,7 @@ namespace ChordGame.Example
                     ("perfectHitEffectPrefab", hitEffect), ("hitEffectPrefab", hitEffect));
 
                 var loader = new GameObject("MidiRhythmLoader").AddComponent<MidiRhythmLoader>();
+                loader.transform.SetParent(cameraObject.transform, false);
                 (loader.midiFilePath, loader.attackEffectPrefab, loader.commonNoteSound) = (midiPath, equipment[0], hit);
                 (loader.cameraShaker, loader.midiNoteLight, loader.intervalDisplay) = (shaker, noteLight, display);
                 (comparer.playerController, comparer.midiRhythmLoader, comparer.effectPrefab) = (controller, loader, hitEffect);
@@ -123,6 +125,7 @@ namespace ChordGame.Example
                 (rhythm.bgmAudioSource, rhythm.midiRhythmLoader) = (bgm, loader);
 
                 var timelineObject = new GameObject("MidiTimelineSync");
+                timelineObject.transform.SetParent(cameraObject.transform, false);
                 var sync = timelineObject.AddComponent<MidiTimelineSync>();
                 (sync.rhythmLoader, sync.musicTimeline, sync.musicSyncTimeline) = (loader, timelineObject.AddComponent<PlayableDirector>(), ScriptableObject.CreateInstance<TimelineAsset>());
                 (sync.attackEffectPrefabs, sync.hitSounds) = (equipment, new[] { hit });

@@ -19,7 +19,6 @@ public class CameraShaker : MonoBehaviour
     private Camera attachedCamera;
     private float cameraShakeTimer = 0f;
     private Vector3 shakeOffset = Vector3.zero;
-    private Vector3 cameraOffset = Vector3.zero;
 
     void Start()
     {
@@ -45,12 +44,6 @@ public class CameraShaker : MonoBehaviour
                 Debug.LogWarning("CameraShaker: No player found. Please assign playerTransform manually.");
             }
         }
-
-        // 開始時のプレイヤーからのオフセットを保持
-        if (playerTransform != null)
-        {
-            cameraOffset = transform.position - playerTransform.position;
-        }
     }
 
     void Update()
@@ -62,7 +55,7 @@ public class CameraShaker : MonoBehaviour
             // 新たなシェイクオフセットを計算
             shakeOffset = Random.insideUnitSphere * cameraShakeIntensity;
             
-            // プレイヤー追従位置からシェイクオフセットを適用
+            // 現在の位置からシェイクオフセットを適用
             transform.position = GetPlayerCameraPosition() + shakeOffset;
             
             cameraShakeTimer -= Time.deltaTime;
@@ -90,7 +83,8 @@ public class CameraShaker : MonoBehaviour
             return transform.position;
         }
 
-        // プレイヤーの現在位置に追従 (開始時のオフセットを保持)
+        // プレイヤーの現在位置に追従 (オフセットを保持)
+        Vector3 cameraOffset = transform.position - playerTransform.position;
         return playerTransform.position + cameraOffset;
     }
 

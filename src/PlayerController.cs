@@ -53,10 +53,11 @@ public class PlayerController : MonoBehaviour
         }
     }
 
-    // ダメージを同じGameObjectのPlayerHealthに渡す
+    // ダメージをシーンのPlayerHealthに渡す
     public void TakeDamage(float damage)
     {
-        if (TryGetComponent(out PlayerHealth playerHealth))
+        PlayerHealth playerHealth = FindFirstObjectByType<PlayerHealth>();
+        if (playerHealth != null)
         {
             playerHealth.TakeDamage(damage);
         }

@@ -15,7 +15,7 @@ namespace ChordGame.Tests
     public class CombatTests
     {
         private static AudioSource Music => Game.Find<RhythmManager>().bgmAudioSource;
-        private static PlayerController Player => Game.Find<PlayerController>();
+        private static PlayerController Controller => Game.Find<PlayerController>();
         private static TextMeshProUGUI IntervalText => Game.Find<IntervalDisplay>().GetComponent<TextMeshProUGUI>();
 
         private static void PlayUntil(float seconds)
@@ -27,7 +27,7 @@ namespace ChordGame.Tests
         private static EnemyHealth FarEnemy()
         {
             EngineHost.Step();
-            Vector2 player = Player.transform.position;
+            Vector2 player = Game.Find<PlayerHealth>().transform.position;
             return Game.FindAll<EnemyHealth>().OrderByDescending(e => Vector2.Distance(e.transform.position, player)).First();
         }
 
@@ -132,17 +132,16 @@ namespace ChordGame.Tests
 
         // Job 8
         [Fact]
-        public void AttackEffectHitsEnemyHardOnAPerfectPress()
+        public void NotesOwnEffectHitsAnEnemyStandingAtThePlayer()
         {
-            using var game = new Game(null, "GameScene");
+            // One C4 at 2.0 s, when the camera, and the loader with it, has come to the player; the loader plays it 0.1 s early.
+            using var game = new Game(Midi.Write((4f, 60, 50)), "GameScene");
             EnemyHealth enemy = FarEnemy();
-            Game.PressSpaceAt(0.5f);
-            EffectBeside(Player.upwardAttackEffectPrefab, enemy);
-            EngineHost.Step();
+            PlayUntil(1.8f);
+            enemy.GetComponent<Rigidbody2D>().MovePosition(Game.Find<PlayerHealth>().transform.position);
+            PlayUntil(1.95f);
 
-            Assert.Equal(80f, enemy.currentHealth);
-            Assert.Contains("[Log] - Knockback Force: 15\n", game.Log);
-            Assert.Contains("[AttackEffectCollider] Perfect hit effect spawned", game.Log);
+            Assert.Equal(95f, enemy.currentHealth);
             Assert.Contains("[AttackEffectCollider] Hit effect spawned at", game.Log);
         }
 
@@ -157,12 +156,13 @@ namespace ChordGame.Tests
             using var game = new Game(null, "GameScene");
             EnemyHealth enemy = FarEnemy();
             if (pressAt > 0f) Game.PressSpaceAt(pressAt);
-            GameObject effect = EffectBeside(Player.upwardAttackEffectPrefab, enemy);
+            GameObject effect = EffectBeside(Controller.upwardAttackEffectPrefab, enemy);
             Game.Call<object>(effect.GetComponent<AttackEffectCollider>(), "OnTriggerEnter2D", enemy.GetComponent<Collider2D>());
 
             Assert.Equal(100f - damage, enemy.currentHealth);
             Assert.Equal(push, enemy.GetComponent<Rigidbody2D>().linearVelocity.x, 3);
             Assert.Equal(0f, enemy.GetComponent<Rigidbody2D>().linearVelocity.y, 3);
+            Assert.Equal(damage == 20f, game.Log.Contains("[AttackEffectCollider] Perfect hit effect spawned"));
         }
 
         [Fact]
@@ -196,7 +196,7 @@ namespace ChordGame.Tests
             using var game = new Game(null, "GameScene");
             var collider = Game.Find<AttackEffectCollider>();
             collider.SetStaminaCost(20f);
-            GameObject prefab = lockOnPrefab ? Player.rightAttackEffectPrefab : Player.upwardAttackEffectPrefab;
+            GameObject prefab = lockOnPrefab ? Controller.rightAttackEffectPrefab : Controller.upwardAttackEffectPrefab;
 
             Assert.Equal(cost, collider.CalculateStaminaCostByTiming(judgement, prefab), 4);
             Assert.Equal(cost, collider.GetStaminaCost(), 4);
@@ -208,7 +208,7 @@ namespace ChordGame.Tests
         {
             using var game = new Game(null, "GameScene");
             EnemyHealth enemy = FarEnemy();
-            UnityEngine.Object.Instantiate(Player.rightAttackEffectPrefab, enemy.transform.position + new Vector3(-0.5f, 0f, 0f), Quaternion.identity);
+            UnityEngine.Object.Instantiate(Controller.rightAttackEffectPrefab, enemy.transform.position + new Vector3(-0.5f, 0f, 0f), Quaternion.identity);
             EngineHost.Step();
 
             Assert.Equal(85f, enemy.currentHealth);
@@ -227,7 +227,7 @@ namespace ChordGame.Tests
             using var game = new Game(null, "GameScene");
             EnemyHealth enemy = FarEnemy();
             if (rightClick) EngineHost.Hold(KeyCode.Mouse1);
-            var lockOn = EffectBeside(Player.rightAttackEffectPrefab, enemy).GetComponent<PdAttackEffectCollider>();
+            var lockOn = EffectBeside(Controller.rightAttackEffectPrefab, enemy).GetComponent<PdAttackEffectCollider>();
             lockOn.SetRhythmTiming(timing);
             Game.Call<object>(lockOn, "OnTriggerEnter2D", enemy.GetComponent<Collider2D>());
 
@@ -240,7 +240,7 @@ namespace ChordGame.Tests
         {
             using var game = new Game(null, "GameScene");
             PlayerHealth player = Game.Find<PlayerHealth>();
-            var lockOn = EffectBeside(Player.rightAttackEffectPrefab, player).GetComponent<PdAttackEffectCollider>();
+            var lockOn = EffectBeside(Controller.rightAttackEffectPrefab, player).GetComponent<PdAttackEffectCollider>();
             Game.Call<object>(lockOn, "OnTriggerEnter2D", player.GetComponent<Collider2D>());
             Assert.Equal(100f, player.GetCurrentHealth());
 
@@ -292,7 +292,7 @@ namespace ChordGame.Tests
         public void ShorterFadeDurationEndsTheEffectSooner()
         {
             using var game = new Game(null, "GameScene");
-            GameObject effect = UnityEngine.Object.Instantiate(Player.upwardAttackEffectPrefab);
+            GameObject effect = UnityEngine.Object.Instantiate(Controller.upwardAttackEffectPrefab);
             EngineHost.Step();
             effect.GetComponent<AttackEffectController>().SetFadeDuration(0.2f);
             Assert.Equal(0.2f, effect.GetComponent<ParticleSystem>().main.startLifetime.constant);
@@ -309,7 +309,7 @@ namespace ChordGame.Tests
         public void IntensityScalesSizeAndBrightnessWithinLimits(float intensity, float scale, float brightness)
         {
             using var game = new Game(null, "GameScene");
-            GameObject effect = UnityEngine.Object.Instantiate(Player.upwardAttackEffectPrefab);
+            GameObject effect = UnityEngine.Object.Instantiate(Controller.upwardAttackEffectPrefab);
             EngineHost.Step();
             effect.GetComponent<AttackEffectController>().SetEffectIntensity(intensity);
 
@@ -324,7 +324,7 @@ namespace ChordGame.Tests
             using var game = new Game(null, "GameScene");
             var bolt = new GameObject("Bolt");
             bolt.AddComponent<Rigidbody>().useGravity = false;
-            GameObject effect = UnityEngine.Object.Instantiate(Player.upwardAttackEffectPrefab, new Vector3(2f, 1f, 0f), Quaternion.identity);
+            GameObject effect = UnityEngine.Object.Instantiate(Controller.upwardAttackEffectPrefab, new Vector3(2f, 1f, 0f), Quaternion.identity);
             effect.GetComponent<AttackEffectController>().LaunchAttackEffect(bolt, new Vector3(3f, 4f, 0f));
 
             Rigidbody launched = Game.FindAll<Rigidbody>().Single(r => r.name == "Bolt(Clone)");
@@ -341,7 +341,7 @@ namespace ChordGame.Tests
         public void RuntimeRotationTurnsFromTheSidewaysBase(AttackEffectRotation.RotationType type, float angle)
         {
             using var game = new Game(null, "GameScene");
-            GameObject effect = UnityEngine.Object.Instantiate(Player.upwardAttackEffectPrefab);
+            GameObject effect = UnityEngine.Object.Instantiate(Controller.upwardAttackEffectPrefab);
             EngineHost.Step();
             var rotation = effect.GetComponent<AttackEffectRotation>();
             rotation.SetRotationAngle(30f);
@@ -453,8 +453,8 @@ namespace ChordGame.Tests
             game.Load("GameScene");
             EngineHost.Step(2);
 
-            PlayerController player = Player;
-            Assert.Equal("Player(Clone)", player.name);
+            PlayerController player = Controller;
+            Assert.Equal("PlayerController", player.name);
             Assert.Same(equipment[3], player.upwardAttackEffectPrefab);
             Assert.Same(equipment[0], player.rightAttackEffectPrefab);
             Assert.Same(equipment[1], player.leftAttackEffectPrefab);
@@ -469,7 +469,7 @@ namespace ChordGame.Tests
         public void KeyPrefabGoesToItsDirection(string key, int slot)
         {
             using var game = new Game(null, "GameScene");
-            PlayerController player = Player;
+            PlayerController player = Controller;
             GameObject chosen = new GameObject("Chosen");
             player.UpdateKeyPrefab(key, chosen);
             GameObject[] slots = { player.upwardAttackEffectPrefab, player.downwardAttackEffectPrefab, player.leftAttackEffectPrefab, player.rightAttackEffectPrefab };
@@ -480,7 +480,7 @@ namespace ChordGame.Tests
         public void RightClickStateFollowsMouse1AndDamageReachesPlayerHealth()
         {
             using var game = new Game(null, "GameScene");
-            PlayerController player = Player;
+            PlayerController player = Controller;
             EngineHost.Hold(KeyCode.Mouse1);
             EngineHost.Step();
             Assert.True(player.isRightClicking);
@@ -489,7 +489,7 @@ namespace ChordGame.Tests
             Assert.False(player.isRightClicking);
 
             player.TakeDamage(25f);
-            Assert.Equal(75f, player.GetComponent<PlayerHealth>().GetCurrentHealth());
+            Assert.Equal(75f, Game.Find<PlayerHealth>().GetCurrentHealth());
         }
     }
 }

@@ -146,12 +146,15 @@ namespace ChordGame.Tests
             Assert.All(markers, m => Assert.True(m.retroactive));
 
             int before = Clones();
+            Vector3 camera = Vector3.zero;
             while (Count(game.Log, "PlayClipAtPoint") == 0 && Time.time < 1f)
             {
-                before = Clones();
+                (before, camera) = (Clones(), Game.Find<Camera>().transform.position);
                 EngineHost.Step();
             }
-            Assert.Contains("[Audio] PlayClipAtPoint Hit at (0.00, 0.00, 0.00)", game.Log);
+            // The timeline sits on the camera, which is on its way from the origin to the player
+            Assert.NotEqual(Vector3.zero, camera);
+            Assert.Contains($"[Audio] PlayClipAtPoint Hit at {camera}", game.Log);
             Assert.Equal(before + 1, Clones());
 
             EngineHost.Wait(1.2f);

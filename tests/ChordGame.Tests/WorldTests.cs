@@ -22,8 +22,6 @@ namespace ChordGame.Tests
 
         private static string State(EnemyMovement enemy) => Game.Field<object>(enemy, "currentState").ToString();
 
-        private static float Apart(Vector3 a, Vector3 b) => (float)System.Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z));
-
         private static Vector2Int Cell(Transform t) => new Vector2Int(Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.y));
 
         // The map's tiles as drawn: floor (plain and special) and wall cells.
@@ -71,26 +69,23 @@ namespace ChordGame.Tests
         }
 
         [Fact]
-        public void CameraKeepsWithTheMovedPlayerAndShakesOnANoteThenReturns()
+        public void CameraComesToThePlayerKeepsWithHimAndShakesOnANoteThenReturns()
         {
-            using var game = new Game(OneNote(), "GameScene");
+            // One C4 at beat 8: 4.0 s into the song.
+            using var game = new Game(Midi.Write((8f, 60, 100)), "GameScene");
             Transform camera = Game.Find<Camera>().transform;
-            EngineHost.Wait(0.3f);
-            // The scene puts the camera at the origin; it has been drawn toward the player since
-            Assert.True(Vector2.Distance(camera.position, Player.position) < Vector2.Distance(Vector2.zero, Player.position) - 0.5f);
-            Vector3 offset = camera.position - Player.position;
-            Player.position += new Vector3(3f, 2f, 0f);
-            EngineHost.Wait(0.5f);
-            // Centring on the player is left out: CameraShaker pins the camera to its start offset
-            Assert.Equal(offset.x, camera.position.x - Player.position.x, 2);
-            Assert.Equal(offset.y, camera.position.y - Player.position.y, 2);
+            EngineHost.Wait(1.5f);
+            // The scene puts the camera at the origin; CameraController has brought it to the player
+            Assert.True(Distance(camera) < 0.1f);
             Assert.Equal(-10f, camera.position.z, 3);
+            Player.position += new Vector3(3f, 2f, 0f);
+            EngineHost.Wait(1.5f);
+            Assert.True(Distance(camera) < 0.1f);
 
-            EngineHost.Wait(0.15f);
-            float shake = Apart(camera.position - Player.position, offset);
-            Assert.InRange(shake, 0.001f, 0.3f);
-            EngineHost.Wait(0.3f);
-            Assert.Equal(0f, Apart(camera.position - Player.position, offset), 3);
+            EngineHost.Wait(1.05f);
+            Assert.InRange(Distance(camera), 0.05f, 1f);
+            EngineHost.Wait(1f);
+            Assert.True(Distance(camera) < 0.1f);
         }
 
         [Fact]
@@ -229,7 +224,11 @@ namespace ChordGame.Tests
             EngineHost.Step(2);
             Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
             Assert.Equal(new[] { "A", "D", "S", "W" }, EquipmentSettingsManager.Instance.GetAllEquipSlotPrefabs().Keys.OrderBy(k => k));
-            Assert.Equal(chosen, Equipped(Player.GetComponent<PlayerController>()));
+            Assert.Equal(chosen, Equipped(Game.Find<PlayerController>()));
+            // W holds BassG (67): a fifth above the first score note, C4
+            EngineHost.Hold(KeyCode.W);
+            EngineHost.Step();
+            Assert.Contains("半音差: 7\n", Game.Find<IntervalDisplay>().GetComponent<TextMeshProUGUI>().text);
         }
 
         [Theory]
