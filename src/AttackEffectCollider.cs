@@ -108,6 +108,7 @@ public class AttackEffectCollider : MonoBehaviour
 
         // 音楽再生用AudioSourceを取得
         musicAudioSource = FindMusicAudioSource();
+        isTrackPlaying = musicAudioSource != null && musicAudioSource.isPlaying;
 
         // NoteComparerを取得
         if (noteComparer == null)
@@ -297,8 +298,8 @@ public class AttackEffectCollider : MonoBehaviour
             return RhythmManager.RhythmJudgement.Miss;
         }
 
-        // isTrackPlaying is updated only in Update, and only while musicAudioSource is set. While
-        // it is null, this branch always returns Miss.
+        // isTrackPlaying is set in Awake and then updated in Update, and only while musicAudioSource
+        // is set. While it is null, this branch always returns Miss.
         if (!isTrackPlaying)
         {
             Debug.Log("[AttackEffectCollider] No music playing, returning Miss judgement");
@@ -440,15 +441,13 @@ public class AttackEffectCollider : MonoBehaviour
                 
                 // 命中位置の情報を取得してヒットエフェクトを生成
                 ContactPoint2D[] contacts = new ContactPoint2D[1];
-                // GetContacts fills at most one entry because the array has length 1, and the
-                // array length stays 1 whether or not a contact was written, so this check does
-                // not prove that a contact point was found.
-                attackCollider.GetContacts(contacts);
-                // If no contact was written, contacts[0] keeps its default value, so its point is
-                // what gets used for the hit effect.
+                // GetContacts fills at most one entry because the array has length 1, and returns
+                // how many it wrote.
+                int contactCount = attackCollider.GetContacts(contacts);
+                // If no contact was written, the enemy's position is used for the hit effect.
                 if (contacts.Length > 0)
                 {
-                    Vector2 hitPosition = contacts[0].point;
+                    Vector2 hitPosition = contactCount > 0 ? contacts[0].point : (Vector2)other.transform.position;
                     
                     // 位置ベースでのエフェクト生成
                     if (hitEffectPrefab != null)
@@ -760,8 +759,10 @@ public class AttackEffectCollider : MonoBehaviour
                 if (renderer.material != null)
                 {
                     // Reading renderer.material creates a per-instance material copy, so tinting
-                    // one effect does not recolour the shared prefab material.
+                    // one effect does not recolour the shared prefab material; the copy is
+                    // destroyed with the effect.
                     renderer.material.color = intervalColor;
+                    Destroy(renderer.material, 2f);
                 }
             }
 

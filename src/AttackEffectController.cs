@@ -21,7 +21,8 @@ public class AttackEffectController : MonoBehaviour
     [SerializeField] public float speed = 10f;
     private float effectIntensity = 1.0f;
 
-    void Start()
+    // Awake runs at Instantiate, so a setter called right after spawning is not undone here.
+    void Awake()
     {
         // デフォルト値を設定
         fadeDuration = defaultFadeDuration;
@@ -58,30 +59,37 @@ public class AttackEffectController : MonoBehaviour
             spriteRenderer.color = baseColor;
         }
 
-        // エフェクトの寿命設定（Destroyタイマー）
-        Destroy(gameObject, fadeDuration);
+        // エフェクトの寿命設定（Destroyタイマー）: 前のタイマーは止める
+        StopAllCoroutines();
+        StartCoroutine(DestroyAfterFade());
+    }
+
+    private System.Collections.IEnumerator DestroyAfterFade()
+    {
+        yield return new WaitForSeconds(fadeDuration);
+        Destroy(gameObject);
     }
 
     // 公開メソッド：エフェクトのフェード時間を外部から変更可能
     public void SetFadeDuration(float duration)
     {
         fadeDuration = duration;
-        // Each call schedules another Destroy timer; an earlier, shorter timer still fires, so a
-        // longer duration cannot extend the life.
+        // The earlier Destroy timer is stopped, so the effect lives for the new duration from now.
         InitializeEffect(); // エフェクトを再初期化
     }
 
     /// <summary>
-    /// Intensity is clamped to 0.5–1.5 but Lerp clamps its t to 0–1, so anything from 1.0 up gives
-    /// maxScale; 0.5 gives the midpoint, 1.0 with the defaults.
+    /// Intensity is clamped to 0.5–1.5 and mapped to Lerp's t of 0–1, so 0.5 gives minScale and 1.5
+    /// gives maxScale.
     /// </summary>
     public void SetEffectIntensity(float intensity)
     {
+        float previousIntensity = effectIntensity;
         // 強度を0.5から1.5の範囲にクランプ
         effectIntensity = Mathf.Clamp(intensity, 0.5f, 1.5f);
         
         // スケールを強度に応じて調整
-        float scale = Mathf.Lerp(minScale, maxScale, effectIntensity);
+        float scale = Mathf.Lerp(minScale, maxScale, effectIntensity - 0.5f);
         transform.localScale = Vector3.one * scale;
         
         // 色の明るさを調整
@@ -99,18 +107,18 @@ public class AttackEffectController : MonoBehaviour
         // パーティクルシステムの強度調整
         if (particleSystem != null)
         {
-            // Size and colour are multiplied on top of their current values, so repeated calls
-            // compound: two calls at 1.5 give 2.25x.
+            // The current size and colour carry the previous intensity, which is divided out, so
+            // repeated calls do not compound: two calls at 1.5 give 1.5x.
             var main = particleSystem.main;
             
             // サイズ変更
-            main.startSize = main.startSize.constant * effectIntensity;
+            main.startSize = main.startSize.constant / previousIntensity * effectIntensity;
             
             // 色の強度調整
             main.startColor = new Color(
-                main.startColor.color.r * effectIntensity, 
-                main.startColor.color.g * effectIntensity, 
-                main.startColor.color.b * effectIntensity, 
+                main.startColor.color.r / previousIntensity * effectIntensity, 
+                main.startColor.color.g / previousIntensity * effectIntensity, 
+                main.startColor.color.b / previousIntensity * effectIntensity, 
                 main.startColor.color.a
             );
         }
@@ -124,9 +132,10 @@ public class AttackEffectController : MonoBehaviour
         // スプライトレンダラーの色を更新
         if (spriteRenderer != null)
         {
-            // Multiplying a Color by a float also scales alpha, unlike the channel-by-channel path
-            // in SetEffectIntensity.
+            // Multiplying a Color by a float also scales alpha, so alpha is put back, as in
+            // SetEffectIntensity.
             Color adjustedColor = newColor * effectIntensity;
+            adjustedColor.a = newColor.a;
             spriteRenderer.color = adjustedColor;
         }
         

@@ -19,6 +19,7 @@ public class CameraShaker : MonoBehaviour
     private Camera attachedCamera;
     private float cameraShakeTimer = 0f;
     private Vector3 shakeOffset = Vector3.zero;
+    private Vector3 lastPlayerPosition;
 
     void Start()
     {
@@ -44,18 +45,27 @@ public class CameraShaker : MonoBehaviour
                 Debug.LogWarning("CameraShaker: No player found. Please assign playerTransform manually.");
             }
         }
+
+        // 開始時のプレイヤー位置を記録
+        if (playerTransform != null)
+        {
+            lastPlayerPosition = playerTransform.position;
+        }
     }
 
     void Update()
     {
-        // While the timer runs, a fresh random offset is added every frame, up to the intensity in
-        // any direction.
+        // While the timer runs, the last frame's offset is taken off and a fresh random one, up to
+        // the intensity in any direction, is put on the follow position.
         if (cameraShakeTimer > 0)
         {
+            // 前回のシェイクオフセットを戻す
+            transform.position -= shakeOffset;
+
             // 新たなシェイクオフセットを計算
             shakeOffset = Random.insideUnitSphere * cameraShakeIntensity;
             
-            // 現在の位置からシェイクオフセットを適用
+            // 追従位置からシェイクオフセットを適用
             transform.position = GetPlayerCameraPosition() + shakeOffset;
             
             cameraShakeTimer -= Time.deltaTime;
@@ -63,7 +73,7 @@ public class CameraShaker : MonoBehaviour
             // シェイクが終了したら元の位置に戻す
             if (cameraShakeTimer <= 0)
             {
-                transform.position = GetPlayerCameraPosition();
+                transform.position = GetPlayerCameraPosition() - shakeOffset;
                 shakeOffset = Vector3.zero;
             }
         }
@@ -83,8 +93,9 @@ public class CameraShaker : MonoBehaviour
             return transform.position;
         }
 
-        // プレイヤーの現在位置に追従 (オフセットを保持)
-        Vector3 cameraOffset = transform.position - playerTransform.position;
+        // プレイヤーの現在位置に追従 (前回のプレイヤー位置からのオフセットを保持)
+        Vector3 cameraOffset = transform.position - lastPlayerPosition;
+        lastPlayerPosition = playerTransform.position;
         return playerTransform.position + cameraOffset;
     }
 

@@ -153,8 +153,7 @@ public class PdAttackEffectCollider : MonoBehaviour
     /// </summary>
     public void SetRhythmTiming(RhythmManager.RhythmTiming timing)
     {
-        // This value is returned by GetCurrentRhythmTiming only while music is playing, and it
-        // always drives the knockback multiplier.
+        // This value is returned by GetCurrentRhythmTiming only while music is playing.
         currentTiming = timing;
         Debug.Log($"[PdAtEffectCollider] Rhythm Timing set to: {currentTiming}");
     }
@@ -305,15 +304,14 @@ public class PdAttackEffectCollider : MonoBehaviour
     /// <summary>
     /// ノックバック力に影響を与えるメソッド
     /// </summary>
-    private Vector2 CalculateKnockbackDirection(Transform targetTransform)
+    private Vector2 CalculateKnockbackDirection(Transform targetTransform, RhythmManager.RhythmTiming timing)
     {
         // ターゲットとエフェクトの位置から方向ベクトルを計算
         Vector2 direction = (targetTransform.position - transform.position).normalized;
         
         // タイミングに応じたノックバック力を掛ける
-        float timingMultiplier = GetKnockbackMultiplierByTiming(currentTiming);
-        // Uses the field currentTiming, not the timing passed to the caller; with no music the two
-        // can differ.
+        float timingMultiplier = GetKnockbackMultiplierByTiming(timing);
+        // Uses the timing of the hit, the same one the damage is calculated from.
         return direction * (knockbackForce * timingMultiplier);
     }
 
@@ -396,7 +394,7 @@ public class PdAttackEffectCollider : MonoBehaviour
         }
 
         // ノックバック方向の計算を確実に行う（単位ベクトル）
-        Vector2 knockbackDirection = CalculateKnockbackDirection(other.transform).normalized;
+        Vector2 knockbackDirection = CalculateKnockbackDirection(other.transform, currentTiming).normalized;
         
         // タイミングに応じてノックバック力を調整
         float timingMultiplier = GetKnockbackMultiplierByTiming(currentTiming);
@@ -525,7 +523,7 @@ public class PdAttackEffectCollider : MonoBehaviour
         float calculatedDamage = CalculateDamage(currentTiming);
 
         // ノックバック方向の計算
-        Vector2 knockbackDirection = CalculateKnockbackDirection(other.transform);
+        Vector2 knockbackDirection = CalculateKnockbackDirection(other.transform, currentTiming);
 
         // プレイヤーオブジェクトから `PlayerHealth` と `EnemyHealth` の両方を試みる
         PlayerHealth playerHealth = other.gameObject.GetComponent<PlayerHealth>();
@@ -533,9 +531,9 @@ public class PdAttackEffectCollider : MonoBehaviour
 
         // `PlayerController` 経由で `TakeDamage` を試みる
         PlayerController playerController = FindFirstObjectByType<PlayerController>();
-        // Runs on every accepted hit whatever the target is, so hitting an enemy also calls
-        // TakeDamage on the scene's player controller.
-        if (playerController != null)
+        // Only for a player target without its own PlayerHealth, so an enemy hit spares the player
+        // and a player target is damaged once.
+        if (playerController != null && playerHealth == null && other.CompareTag("Player"))
         {
             playerController.TakeDamage(calculatedDamage);
         }

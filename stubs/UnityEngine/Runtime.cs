@@ -110,7 +110,11 @@ namespace UnityEngine
                 objects.Remove(go);
                 return;
             }
-            var component = (Component)target;
+            if (!(target is Component component))
+            {
+                target.destroyed = true;
+                return;
+            }
             if (component.awoken && component.gameObject.activeInHierarchy && component is Behaviour b && b.enabled) Call(component, "OnDisable");
             if (component.awoken) Call(component, "OnDestroy");
             component.destroyed = true;

@@ -134,14 +134,16 @@ namespace ChordGame.Tests
         [Fact]
         public void NotesOwnEffectHitsAnEnemyStandingAtThePlayer()
         {
-            // One C4 at 2.0 s, when the camera, and the loader with it, has come to the player; the loader plays it 0.1 s early.
-            using var game = new Game(Midi.Write((4f, 60, 50)), "GameScene");
+            // A C4 at 1.0 s, pressed on time, and one at 2.0 s, when the camera, and the loader with it, has come to the player;
+            // the loader plays it 0.1 s early, and its effect hits in its first frame.
+            using var game = new Game(Midi.Write((2f, 60, 50), (4f, 60, 50)), "GameScene");
             EnemyHealth enemy = FarEnemy();
+            Assert.Equal(RhythmManager.RhythmJudgement.Perfect, Game.PressSpaceAt(1f));
             PlayUntil(1.8f);
             enemy.GetComponent<Rigidbody2D>().MovePosition(Game.Find<PlayerHealth>().transform.position);
             PlayUntil(1.95f);
 
-            Assert.Equal(95f, enemy.currentHealth);
+            Assert.Equal(80f, enemy.currentHealth);
             Assert.Contains("[AttackEffectCollider] Hit effect spawned at", game.Log);
         }
 
@@ -163,6 +165,8 @@ namespace ChordGame.Tests
             Assert.Equal(push, enemy.GetComponent<Rigidbody2D>().linearVelocity.x, 3);
             Assert.Equal(0f, enemy.GetComponent<Rigidbody2D>().linearVelocity.y, 3);
             Assert.Equal(damage == 20f, game.Log.Contains("[AttackEffectCollider] Perfect hit effect spawned"));
+            // No contact point yet: the hit effect goes to the enemy, not the origin
+            Assert.Contains($"[AttackEffectCollider] Hit effect spawned at {(Vector2)enemy.transform.position}", game.Log);
         }
 
         [Fact]
@@ -212,6 +216,7 @@ namespace ChordGame.Tests
             EngineHost.Step();
 
             Assert.Equal(85f, enemy.currentHealth);
+            Assert.Equal(100f, Game.Find<PlayerHealth>().GetCurrentHealth());
             Assert.Contains("[Log] - Knockback Force: 15\n", game.Log);
             Assert.Contains("[PdAtEffectCollider] Perfect hit effect spawned", game.Log);
         }
@@ -246,8 +251,7 @@ namespace ChordGame.Tests
 
             Inspector.Set(lockOn, ("enablePlayerDamage", true));
             Game.Call<object>(lockOn, "OnTriggerEnter2D", player.GetComponent<Collider2D>());
-            // Only "lower" is checked: the hit also reaches the player through PlayerController.TakeDamage.
-            Assert.True(player.GetCurrentHealth() < 100f);
+            Assert.Equal(85f, player.GetCurrentHealth());
             Assert.Equal(15f, player.GetComponent<Rigidbody2D>().linearVelocity.x, 3);
         }
 
@@ -288,34 +292,40 @@ namespace ChordGame.Tests
             Assert.Contains($"timing {timing}, will be destroyed in {lifetime} seconds", game.Log);
         }
 
-        [Fact]
-        public void ShorterFadeDurationEndsTheEffectSooner()
+        // Set after the effect's first frame, or at once on spawning
+        [Theory]
+        [InlineData(0.2f, true)]
+        [InlineData(1f, true)]
+        [InlineData(1f, false)]
+        public void FadeDurationSetsHowLongTheEffectLives(float duration, bool afterFirstFrame)
         {
             using var game = new Game(null, "GameScene");
             GameObject effect = UnityEngine.Object.Instantiate(Controller.upwardAttackEffectPrefab);
-            EngineHost.Step();
-            effect.GetComponent<AttackEffectController>().SetFadeDuration(0.2f);
-            Assert.Equal(0.2f, effect.GetComponent<ParticleSystem>().main.startLifetime.constant);
-            EngineHost.Wait(0.15f);
+            if (afterFirstFrame) EngineHost.Step();
+            effect.GetComponent<AttackEffectController>().SetFadeDuration(duration);
+            EngineHost.Wait(duration - 0.05f);
             Assert.True(effect != null);
+            Assert.Equal(duration, effect.GetComponent<ParticleSystem>().main.startLifetime.constant);
             EngineHost.Wait(0.05f);
             Assert.True(effect == null);
         }
 
         [Theory]
-        [InlineData(0.2f, 1f, 0.5f)]
-        [InlineData(0.75f, 1.25f, 0.75f)]
+        [InlineData(0.2f, 0.5f, 0.5f)]
+        [InlineData(0.75f, 0.75f, 0.75f)]
         [InlineData(3f, 1.5f, 1.5f)]
         public void IntensityScalesSizeAndBrightnessWithinLimits(float intensity, float scale, float brightness)
         {
             using var game = new Game(null, "GameScene");
             GameObject effect = UnityEngine.Object.Instantiate(Controller.upwardAttackEffectPrefab);
             EngineHost.Step();
-            effect.GetComponent<AttackEffectController>().SetEffectIntensity(intensity);
+            // Set twice: the second call gives the same, not compounded, result
+            for (int i = 0; i < 2; i++) effect.GetComponent<AttackEffectController>().SetEffectIntensity(intensity);
 
             Assert.Equal(scale, effect.transform.localScale.x, 4);
             AssertColor(new Color(brightness, brightness, brightness), effect.GetComponent<SpriteRenderer>().color);
             Assert.Equal(brightness, effect.GetComponent<ParticleSystem>().main.startSize.constant, 4);
+            AssertColor(new Color(brightness, brightness, brightness), effect.GetComponent<ParticleSystem>().main.startColor.color);
         }
 
         [Fact]

@@ -89,6 +89,25 @@ namespace ChordGame.Tests
         }
 
         [Fact]
+        public void CameraShakerAloneKeepsItsOffsetToThePlayerAndReturnsAfterAShake()
+        {
+            using var game = new Game(Midi.Write((8f, 60, 100)), "GameScene");
+            Game.Find<CameraController>().enabled = false;
+            Transform camera = Game.Find<Camera>().transform;
+            Vector3 offset = camera.position - Player.position;
+            float Moved() => Vector2.Distance(camera.position - Player.position, offset);
+            Player.position += new Vector3(3f, 2f, 0f);
+            EngineHost.Step();
+            Assert.True(Moved() < 0.001f);
+
+            Game.Find<CameraShaker>().ShakeCamera();
+            EngineHost.Step();
+            Assert.True(Moved() > 0.001f);
+            EngineHost.Wait(0.3f);
+            Assert.True(Moved() < 0.001f);
+        }
+
+        [Fact]
         public void NoteLightFlashesInTheNotesColourAndDecays()
         {
             using var game = new Game(OneNote(), "GameScene");
