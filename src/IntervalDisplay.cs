@@ -45,7 +45,7 @@ public class IntervalDisplay : MonoBehaviour
     [Tooltip("表示するインターバルの種類")]
     public IntervalType displayType = IntervalType.DetailedInterval;
     
-    [Tooltip("表示するインターバル情報の種類")]
+    // 表示するインターバル情報の種類
     public enum IntervalType
     {
         Semitones,      // 半音数
@@ -71,7 +71,10 @@ public class IntervalDisplay : MonoBehaviour
         Debug.Log($"[IntervalDisplay] Awake called on {gameObject.name}");
 
         // TextMeshProコンポーネントの取得
-        intervalText = GetComponent<TextMeshProUGUI>();
+        if (intervalText == null)
+        {
+            intervalText = GetComponent<TextMeshProUGUI>();
+        }
         
         // デバッグ用にコンポーネントの存在を確認
         Debug.Log($"[IntervalDisplay] IntervalText component found: {intervalText != null}");
@@ -221,9 +224,9 @@ public void OnNotePlay(
         if (noteDataList != null && noteDataList.Count > 0)
         {
             // Matches either encoding of midiNote, as an offset from C4 or as a raw MIDI number.
-            // An offset of 0 also matches an attack note of 0.
-            wasdNoteData = noteDataList.FirstOrDefault(nd => 
-                nd.midiNote + 60 == CurrentNowAttackNote || nd.midiNote == CurrentNowAttackNote
+            // An offset of 0 also matches an attack note of 0; the -1 "no attack note" matches none.
+            wasdNoteData = noteDataList.FirstOrDefault(nd => CurrentNowAttackNote != -1 &&
+                (nd.midiNote + 60 == CurrentNowAttackNote || nd.midiNote == CurrentNowAttackNote)
             );
             
             // 一致する NoteData が見つからない場合の追加デバッグ

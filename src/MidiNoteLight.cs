@@ -77,10 +77,9 @@ public class MidiNoteLight : MonoBehaviour
         // タイマーが実行中の場合、ライトを徐々に薄くする
         if (lightTimer > 0)
         {
-            // Lerp toward zero with factor deltaTime/lightDuration decays the light geometrically
-            // rather than linearly, so intensity never quite reaches 0 before lightTimer expires;
-            // a zero lightDuration gives an infinite factor that Lerp clamps to 1.
-            currentIntensity = Mathf.Lerp(currentIntensity, 0f, Time.deltaTime * (1f / lightDuration));
+            // Lerp toward zero with factor deltaTime/lightTimer decays the light linearly, reaching
+            // 0 in the frame where lightTimer runs out (Lerp clamps the factor to 1).
+            currentIntensity = Mathf.Lerp(currentIntensity, 0f, Time.deltaTime * (1f / lightTimer));
             noteReactiveLight.intensity = currentIntensity;
 
             // 色の補間

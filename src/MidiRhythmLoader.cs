@@ -270,7 +270,7 @@ public class MidiRhythmLoader : MonoBehaviour
                         // NoteEventの作成
                         var noteEvent = new NoteEvent
                         {
-                            NoteName = note.NoteName.ToString(),
+                            NoteName = note.NoteName.ToString() + note.Octave,
                             StartTime = (float)timeSpan.TotalSeconds,  // 秒単位の時間を使用
                             Duration = (float)(durationSpan.TotalSeconds - timeSpan.TotalSeconds),  // 秒単位の持続時間を使用
                             Velocity = (byte)note.Velocity,

@@ -22,6 +22,8 @@ public class MidiTimelineSync : MonoBehaviour, INotificationReceiver
     public GameObject[] attackEffectPrefabs;
     public AudioClip[] hitSounds;
 
+    private SignalTrack signalTrack;
+
     void Start()
     {
         // Nothing is set up when a reference is missing, so no track is created and playback never
@@ -45,7 +47,7 @@ public class MidiTimelineSync : MonoBehaviour, INotificationReceiver
     // 各ノートで評価するイベント
     private void SetupTimeline()
     {
-        SignalTrack signalTrack = musicSyncTimeline.CreateTrack<SignalTrack>();
+        signalTrack = musicSyncTimeline.CreateTrack<SignalTrack>();
         // Start hands the loader midiFilePath first, so markers come from that file's score.
         foreach (MidiRhythmLoader.NoteEvent noteEvent in rhythmLoader.GetMusicScore())
         {
@@ -60,17 +62,26 @@ public class MidiTimelineSync : MonoBehaviour, INotificationReceiver
         musicTimeline.Play();
     }
 
+    // The track lives on the shared asset, so it is removed again when this object goes.
+    void OnDestroy()
+    {
+        if (signalTrack != null)
+        {
+            musicSyncTimeline.DeleteTrack(signalTrack);
+        }
+    }
+
     // Signalを受け取ると実行されるメソッド
     public void OnNotify(Playable origin, INotification notification, object context)
     {
         // ランダムエフェクト・音を再生
         int randomEffectIndex = Random.Range(0, attackEffectPrefabs.Length);
-        // Random.Range with int arguments excludes the upper bound; an empty array makes both
-        // indices zero and the lookups below throw.
+        // Random.Range with int arguments excludes the upper bound; an empty array gives index
+        // zero, which the checks below skip.
         int randomSoundIndex = Random.Range(0, hitSounds.Length);
 
         // エフェクト生成
-        if (attackEffectPrefabs[randomEffectIndex] != null)
+        if (randomEffectIndex < attackEffectPrefabs.Length && attackEffectPrefabs[randomEffectIndex] != null)
         {
             Instantiate(
                 attackEffectPrefabs[randomEffectIndex], 
@@ -80,7 +91,7 @@ public class MidiTimelineSync : MonoBehaviour, INotificationReceiver
         }
 
         // 効果音再生
-        if (hitSounds[randomSoundIndex] != null)
+        if (randomSoundIndex < hitSounds.Length && hitSounds[randomSoundIndex] != null)
         {
             AudioSource.PlayClipAtPoint(
                 hitSounds[randomSoundIndex], 

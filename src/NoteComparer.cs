@@ -166,10 +166,9 @@ public class NoteComparer : MonoBehaviour
             return;
         }
 
-        // The nearest note is picked with no time limit, so intervalMatchTimeWindow does not
-        // narrow the choice.
+        // The nearest note counts only within intervalMatchTimeWindow of the current time.
         MidiRhythmLoader.NoteEvent midiNote = GetClosestMusicScoreNote(currentBgmTime);
-        if (midiNote == null)
+        if (midiNote == null || Mathf.Abs(midiNote.StartTime - currentBgmTime) > intervalMatchTimeWindow)
         {
             if (enableDetailedLogging) 
             {
@@ -217,7 +216,11 @@ public class NoteComparer : MonoBehaviour
             // Colour comes from the semitone count, not from the interval name, so the two
             // GetIntervalColor overloads can disagree.
             Color intervalColor = GetIntervalColor(intervalDifference);
-            onIntervalMatched?.Invoke();
+            // Only an interval within intervalDeviationTolerance counts as a match.
+            if (intervalDifference <= intervalDeviationTolerance)
+            {
+                onIntervalMatched?.Invoke();
+            }
 
             // The effect is always requested at the world origin.
             Vector3 effectPosition = Vector3.zero;
@@ -539,7 +542,7 @@ public class NoteComparer : MonoBehaviour
                                             .Replace("Flat", "b");
 
         // 調号を除去し、基本音名を取得
-        string baseNote = normalizedNoteName.Replace("#", "").Replace("b", "");
+        string baseNote = normalizedNoteName.Replace("#", "").Replace("b", "").TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
         
         // 調号の判定
         int accidental = normalizedNoteName.Contains("#") ? 1 :

@@ -13,7 +13,7 @@ public class NoteData : MonoBehaviour
         get { return NoteName; } // NoteNameと同じ値を返す
     }
     
-    [Tooltip("音符の名前")]
+    [field: Tooltip("音符の名前")]
     public string NoteName { get; set; } = string.Empty;
 
     // デフォルトコンストラクタ（Unityシリアライゼーション用）

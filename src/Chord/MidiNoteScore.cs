@@ -45,15 +45,15 @@ namespace Chord
                 {
                     // The boundary check comes before the note is added, so the note that crosses
                     // 384 ticks closes the current measure and opens the next one at beatPosition 0.
-                    // A measure only closes when a note arrives; a gap of 800 ticks still yields a
-                    // single measure ending at that note, not two.
+                    // A measure only closes when a note arrives, and always after 384 ticks; a gap
+                    // of 800 ticks leaves no measure between that end and the note.
                     if (midiNote.startTime - measureStartTime >= 384f) // 4拍経ったら新しい小節
                     {
                         Measure newMeasure = new Measure
                         {
                             measureNumber = measureNumber,
                             startTime = measureStartTime,
-                            endTime = midiNote.startTime,
+                            endTime = measureStartTime + 384f,
                             notes = new List<Note>(currentMeasureNotes)
                         };
 
@@ -83,13 +83,12 @@ namespace Chord
                 // 最後の小節処理
                 if (currentMeasureNotes.Any())
                 {
-                    // The final measure ends where the last note of the channel stops sounding, so
-                    // it can be shorter or longer than 384 ticks.
+                    // The final measure is 384 ticks long too, the scale of its note positions.
                     Measure lastMeasure = new Measure
                     {
                         measureNumber = measureNumber,
                         startTime = measureStartTime,
-                        endTime = channelNotes.Last().startTime + channelNotes.Last().duration,
+                        endTime = measureStartTime + 384f,
                         notes = new List<Note>(currentMeasureNotes)
                     };
                     musicScore.measures.Add(lastMeasure);

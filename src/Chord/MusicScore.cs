@@ -58,18 +58,18 @@ namespace Chord
         public MeasureEvent GetCurrentMeasure(float currentTime)
         {
             var currentMeasure = measures.FirstOrDefault(m => currentTime >= m.startTime && currentTime < m.endTime);
+            if (currentMeasure == null)
+                return null;
             return MusicTypeConverter.ToMeasureEvent(currentMeasure);
         }
 
         /// <summary>
-        /// Rebuilds start times by laying measures end to end from time 0, so gaps between measures
-        /// and the first measure's own startTime are dropped, and channels are placed one after
-        /// another rather than in parallel.
+        /// Places each note from its own measure's startTime, so gaps between measures are kept and
+        /// channels run in parallel.
         /// </summary>
         public List<NoteEvent> GetNoteEvents()
         {
             var events = new List<NoteEvent>();
-            float currentMeasureStartTime = 0f; // 楽曲の開始時間
 
             // 全ノートを収集する際に小節の開始時間を加味する
             foreach (var measure in measures)
@@ -89,14 +89,12 @@ namespace Chord
                         beatPosition = note.beatPosition,
                         duration = note.duration,
                         velocity = note.velocity,
-                        startTime = currentMeasureStartTime + note.beatPosition * (measure.endTime - measure.startTime),
-                        endTime = currentMeasureStartTime + (note.beatPosition + note.duration) * (measure.endTime - measure.startTime),
+                        startTime = measure.startTime + note.beatPosition * (measure.endTime - measure.startTime),
+                        endTime = measure.startTime + (note.beatPosition + note.duration) * (measure.endTime - measure.startTime),
                         pitch = ((MusicalNoteExtended)note.note).ToString()
                     };
                     events.Add(noteEvent);
                 }
-                // 次の小節の開始時間を計算
-                currentMeasureStartTime += (measure.endTime - measure.startTime);
             }
 
             return events;

@@ -14,6 +14,7 @@ namespace Melanchall.DryWetMidi.Interaction
             Channel = new FourBitNumber((byte)(noteOn.Channel - 1));
             Velocity = new SevenBitNumber((byte)noteOn.Velocity);
             NoteName = (NoteName)(noteOn.NoteNumber % 12);
+            Octave = noteOn.NoteNumber / 12 - 1;
         }
 
         public long Time { get; }
@@ -25,5 +26,7 @@ namespace Melanchall.DryWetMidi.Interaction
         public SevenBitNumber Velocity { get; }
 
         public NoteName NoteName { get; }
+
+        public int Octave { get; }
     }
 }

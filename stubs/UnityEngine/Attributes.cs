@@ -10,6 +10,7 @@ namespace UnityEngine
         }
     }
 
+    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public class TooltipAttribute : Attribute
     {
         public TooltipAttribute(string tooltip)

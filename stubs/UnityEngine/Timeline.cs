@@ -14,6 +14,8 @@ namespace UnityEngine.Timeline
             tracks.Add(track);
             return track;
         }
+
+        public bool DeleteTrack(SignalTrack track) => tracks.Remove(track);
     }
 
     public class SignalTrack

@@ -62,10 +62,15 @@ namespace ChordGame.Tests
             Assert.Contains("半音差: 9\n音程の質: 長6度\n精度: 大きく異なる", IntervalText.text);
             AssertColor(Color.magenta, IntervalText.color);
             Assert.Equal(9, NoteComparer.Kore);
-            Assert.Equal(1, matched);
             Transform effect = Game.FindAll<Transform>().Single(t => t.name == "HitEffect(Clone)");
             Assert.Equal(1.9f, effect.localScale.x, 4);
             Assert.Contains("品質: Major Sixth |   色: RGBA(0.500, 0.000, 0.500, 1.000)", game.Log);
+            // Only an interval within the tolerance (1) is a match: W holds C4, the score note
+            Assert.Equal(0, matched);
+            EngineHost.Release(KeyCode.D);
+            EngineHost.Hold(KeyCode.W);
+            EngineHost.Step();
+            Assert.Equal(1, matched);
         }
 
         // Key notes: W 60, A 64, S 67, D 69; the score has one note at 0.5 s.
@@ -75,6 +80,7 @@ namespace ChordGame.Tests
         [InlineData(KeyCode.S, 64, 3, "短3度", "近似", "Minor Third", 1f, 0.5f, 0f)]
         [InlineData(KeyCode.A, 60, 4, "長3度", "やや遠い", "Major Third", 1f, 0f, 0f)]
         [InlineData(KeyCode.S, 60, 7, "完全5度", "大きく異なる", "Perfect Fifth", 1f, 0f, 1f)]
+        [InlineData(KeyCode.W, 72, 12, "1度違い", "大きく異なる", "Perfect Unison", 1f, 0f, 1f)]
         public void HeldKeyNoteAgainstScoreNoteGivesIntervalGradeAndColour(KeyCode key, int scoreNote, int semitones, string interval,
             string grade, string effectQuality, float r, float g, float b)
         {
@@ -101,6 +107,17 @@ namespace ChordGame.Tests
             Assert.Contains("半音差: 0\n", IntervalText.text);
         }
 
+        [Fact]
+        public void AScoreNoteOutsideTheWindowIsNotCompared()
+        {
+            // The only note is at 2 s, beyond the 0.5 s window of the held key
+            using var game = new Game(Midi.Write((4f, 60, 100)), "GameScene");
+            EngineHost.Hold(KeyCode.W);
+            EngineHost.Step();
+            Assert.Equal("", IntervalText.text);
+            Assert.Contains("No matching MusicScore note found", game.Log);
+        }
+
         // Job 6
         [Fact]
         public void EachPlayedNoteShowsItsIntervalToTheFirstScoreNote()
@@ -113,6 +130,21 @@ namespace ChordGame.Tests
             PlayUntil(0.7f);
             Assert.EndsWith("半音差: 4\n音程の質: 長3度\n精度: やや遠い", IntervalText.text);
             AssertColor(Color.red, IntervalText.color);
+        }
+
+        [Fact]
+        public void TextSetInTheInspectorOnAnotherObjectIsKept()
+        {
+            using var game = new Game(null, "GameScene");
+            var text = new GameObject("OtherText", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+            var holder = new GameObject("Display");
+            holder.SetActive(false);
+            var display = holder.AddComponent<IntervalDisplay>();
+            display.intervalText = text;
+            holder.SetActive(true);
+            EngineHost.Step();
+            display.OnNotePlay(64, new[] { 60 });
+            Assert.Contains("E4(MIDI) → E4(WASD)\n半音差: 4", text.text);
         }
 
         // The compared note: a NoteData matching the attack note, else the attack note, else the first score note, else the played note.

@@ -51,16 +51,16 @@ namespace ChordGame.Tests
             var loader = Game.Find<MidiRhythmLoader>();
 
             var score = loader.GetMusicScore();
-            Assert.Equal(new[] { "CSharp", "E", "G" }, score.Select(n => n.NoteName));
+            Assert.Equal(new[] { "CSharp4", "E4", "G4" }, score.Select(n => n.NoteName));
             Assert.Equal(new[] { 0.5f, 1f, 3f }, score.Select(n => n.StartTime));
             Assert.Equal(new[] { 0.25f, 0.25f, 0.5f }, score.Select(n => n.Duration));
             Assert.Equal(new byte[] { 100, 50, 90 }, score.Select(n => n.Velocity));
             Assert.All(score, n => Assert.Equal(1, n.Channel));
 
-            Assert.Equal("E", Assert.Single(loader.GetNotesAtTime(1.05f)).NoteName);
+            Assert.Equal("E4", Assert.Single(loader.GetNotesAtTime(1.05f)).NoteName);
             Assert.Equal(2, loader.GetNotesInTimeRange(0.5f, 1f).Count);
-            Assert.Equal("G", loader.GetNearestNote(2.2f).NoteName);
-            Assert.Equal("CSharp", Assert.Single(loader.GetCurrentlyPlayingNotes(0.7f)).NoteName);
+            Assert.Equal("G4", loader.GetNearestNote(2.2f).NoteName);
+            Assert.Equal("CSharp4", Assert.Single(loader.GetCurrentlyPlayingNotes(0.7f)).NoteName);
             Assert.True(loader.IsAttackOnBeat(2.95f));
             Assert.False(loader.IsAttackOnBeat(2f));
 
@@ -87,7 +87,7 @@ namespace ChordGame.Tests
             Assert.Contains("C#4(MIDI)", Game.Find<IntervalDisplay>().GetComponent<TextMeshProUGUI>().text);
 
             EngineHost.Wait(1.2f);
-            Assert.Equal(new[] { "CSharp", "E" }, fired);
+            Assert.Equal(new[] { "CSharp4", "E4" }, fired);
             Assert.Contains("E4(MIDI)", Game.Find<IntervalDisplay>().GetComponent<TextMeshProUGUI>().text);
 
             loader.OnNoteOn(60, 63.5f);
@@ -162,6 +162,21 @@ namespace ChordGame.Tests
         }
 
         [Fact]
+        public void ASyncStartedAgainOnTheSameTimelineMarksOnlyItsOwnFile()
+        {
+            using var game = new Game(null, "GameScene");
+            TimelineAsset asset = Game.Find<MidiTimelineSync>().musicSyncTimeline;
+            UnityEngine.Object.Destroy(Game.Find<MidiTimelineSync>().gameObject);
+            EngineHost.Step();
+            var again = new GameObject("MidiTimelineSync").AddComponent<MidiTimelineSync>();
+            (again.rhythmLoader, again.musicTimeline, again.musicSyncTimeline, again.midiFilePath) =
+                (Game.Find<MidiRhythmLoader>(), again.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>(), asset, Midi.Write((3f, 62, 50)));
+            EngineHost.Step();
+            var markers = Game.Field<List<SignalTrack>>(asset, "tracks").SelectMany(t => Game.Field<List<SignalEmitter>>(t, "markers"));
+            Assert.Equal(new[] { 1.5 }, markers.Select(m => m.time));
+        }
+
+        [Fact]
         public void ChordScoreSplitsMeasuresAndAnswersQueries()
         {
             MidiNoteItem Item(string pitch, float start, float duration, int channel = 0, int velocity = 100) =>
@@ -171,12 +186,13 @@ namespace ChordGame.Tests
                 items = new List<MidiNoteItem> { Item("E4", 192, 192), Item("C", 0, 96), Item("G", 384, 384, velocity: 120), Item("A", 96, 96, 1) }
             }.ConvertToMusicScore();
 
-            Assert.Equal(new[] { (1, 0f, 384f), (2, 384f, 768f), (1, 96f, 192f) }, score.measures.Select(m => (m.measureNumber, m.startTime, m.endTime)));
+            Assert.Equal(new[] { (1, 0f, 384f), (2, 384f, 768f), (1, 96f, 480f) }, score.measures.Select(m => (m.measureNumber, m.startTime, m.endTime)));
             Assert.Equal(new[] { (0, 0f, 0.25f), (4, 0.5f, 0.5f) }, score.measures[0].notes.Select(n => (n.note, n.beatPosition, n.duration)));
             Assert.Equal(4, score.allNotes.Count);
 
-            var events = score.noteEvents.Take(3).ToList();
-            Assert.Equal(new[] { ("C", 0f, 96f), ("E", 192f, 384f), ("G", 384f, 768f) }, events.Select(e => (e.pitch, e.startTime, e.endTime)));
+            var events = score.noteEvents;
+            // Channel 1's note sounds alongside channel 0's, at its own time
+            Assert.Equal(new[] { ("C", 0f, 96f), ("E", 192f, 384f), ("G", 384f, 768f), ("A", 96f, 192f) }, events.Select(e => (e.pitch, e.startTime, e.endTime)));
             Assert.Equal("E", events[1].note.ToString());
             Assert.Equal(4, (int)events[1].note);
 
@@ -194,6 +210,7 @@ namespace ChordGame.Tests
         [Theory]
         [InlineData(383f, 1)]
         [InlineData(390f, 2)]
+        [InlineData(900f, 2)]
         public void NoteCrossingTheMeasureBoundaryOpensTheNextMeasure(float secondStart, int measures)
         {
             var score = new MidiNoteScore
@@ -207,7 +224,8 @@ namespace ChordGame.Tests
             Assert.Equal(measures, score.measures.Count);
             var last = score.measures.Last();
             Assert.Equal(measures == 1 ? (0f, secondStart / 384f) : (secondStart, 0f), (last.startTime, last.notes.Last().beatPosition));
-            Assert.Equal(secondStart + 96f, last.endTime);
+            Assert.All(score.measures, m => Assert.Equal(384f, m.endTime - m.startTime));
+            Assert.Equal(new[] { 0f, secondStart }, score.noteEvents.Select(e => e.startTime));
         }
 
         [Fact]
@@ -232,6 +250,7 @@ namespace ChordGame.Tests
             Assert.Equal(1, measure.measureNumber);
             Assert.Null(note);
             Assert.Equal((null, null), score.GetCurrentMusicContext(500f));
+            Assert.Null(score.GetCurrentMeasure(500f));
         }
 
         [Fact]
@@ -263,7 +282,7 @@ namespace ChordGame.Tests
             // Channel 0 is skipped; the later track's earlier note comes first.
             using var game = new Game(WriteTracks(new[] { (0.5f, 60, 0), (2f, 62, 2) }, new[] { (1f, 64, 1) }), "GameScene");
             var score = Game.Find<MidiRhythmLoader>().GetMusicScore();
-            Assert.Equal(new[] { ("E", 0.5f, 1), ("D", 1f, 2) }, score.Select(n => (n.NoteName, n.StartTime, (int)n.Channel)));
+            Assert.Equal(new[] { ("E4", 0.5f, 1), ("D4", 1f, 2) }, score.Select(n => (n.NoteName, n.StartTime, (int)n.Channel)));
         }
 
         [Theory]

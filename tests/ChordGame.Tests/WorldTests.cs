@@ -101,8 +101,8 @@ namespace ChordGame.Tests
             EngineHost.Step();
             Assert.True(light.intensity < flash);
             EngineHost.Wait(0.3f);
-            // Going out is left out: the light stops at about a third of the flash
-            Assert.True(light.intensity < 0.8f);
+            // The light is out once its duration has passed
+            Assert.Equal(0f, light.intensity);
             // Note 60 gives hue 60/127: (0, 1, 0.835); the colour moves there from white
             Assert.Equal(1f, light.color.g, 3);
             Assert.InRange(light.color.r, 0f, 0.6f);
