@@ -21,7 +21,7 @@ public class MenuController : MonoBehaviour
     private void Start()
     {
         // AudioSourceコンポーネントを取得または追加
-        audioSource = GetComponent<AudioSource>() ?? gameObject.AddComponent<AudioSource>();
+        if (!TryGetComponent(out audioSource)) audioSource = gameObject.AddComponent<AudioSource>();
         
         // ボタンの初期化
         if (startButton != null)
@@ -37,7 +37,7 @@ public class MenuController : MonoBehaviour
         }
 
         // アニメーション開始
-        CanvasGroup canvasGroup = GetComponent<CanvasGroup>() ?? gameObject.AddComponent<CanvasGroup>();
+        if (!TryGetComponent(out CanvasGroup canvasGroup)) canvasGroup = gameObject.AddComponent<CanvasGroup>();
         StartCoroutine(FadeInCanvasGroup(canvasGroup));
     }
 

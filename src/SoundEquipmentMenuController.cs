@@ -96,11 +96,11 @@ public class SoundEquipmentMenuController : MonoBehaviour
     // UIコンポーネント
     [SerializeField] private Button startGameButton;
     /// <summary>
-    /// Written only by OnPlayerPrefabSelected. The start checks look at playerPrefabs, not at this
-    /// field.
+    /// Written only by OnPlayerPrefabSelected. The start checks require it, not just a non-empty
+    /// playerPrefabs.
     /// </summary>
     private GameObject selectedPlayerPrefab;
-    private Button[] playerPrefabButtons;
+    private Button[] playerPrefabButtons = new Button[0];
     private GameObject[] playerPrefabs;  // 全プレイヤープレハブ
 
     public Button GetStartGameButton()
@@ -645,18 +645,19 @@ public class SoundEquipmentMenuController : MonoBehaviour
 
     private void Awake()
     {
-        // The first instance survives scene loads. Later copies destroy their own GameObject, so
-        // the menu objects in a reloaded menu scene that carry this component go with them.
+        // The first instance survives scene loads. A reloaded menu scene brings its own UI, so its
+        // controller takes over and the kept one, whose UI references went with the old scene, is
+        // destroyed.
         if (_instance == null)
         {
             _instance = this;
-            // The controller outlives the menu scene, but the UI references it holds belong to
-            // that scene and are destroyed with it.
             DontDestroyOnLoad(gameObject);
         }
         else if (_instance != this)
         {
-            Destroy(gameObject);
+            Destroy(_instance.gameObject);
+            _instance = this;
+            DontDestroyOnLoad(gameObject);
         }
     }
 
@@ -1124,7 +1125,7 @@ public class SoundEquipmentMenuController : MonoBehaviour
         if (currentPrefabPreview != null)
         {
             // The preview keeps its previous sprite when the prefab has no SpriteRenderer.
-            Sprite sprite = prefab.GetComponent<SpriteRenderer>()?.sprite;
+            Sprite sprite = prefab.TryGetComponent(out SpriteRenderer spriteRenderer) ? spriteRenderer.sprite : null;
             if (sprite != null)
             {
                 currentPrefabPreview.sprite = sprite;
@@ -1150,11 +1151,11 @@ public class SoundEquipmentMenuController : MonoBehaviour
             WASDSection WasdSection;
             if (transform.parent.TryGetComponent(out WasdSection))
             {
-                // Sorted by name, so W, A, S, D order depends on naming. Plain alphabetical
-                // sorting of names like "WButton" and "AButton" gives A, D, S, W.
+                // Put in W, A, S, D order by the letter before "Button" (as in "WButton" or
+                // "1WButton"), the order SetupWasdButtons maps to keys; other buttons go last.
                 wasdButtons = WasdSection.GetComponentsInChildren<Button>()
                     .Where(b => b.gameObject.name.EndsWith("Button"))
-                    .OrderBy(b => b.gameObject.name)
+                    .OrderBy(b => (uint)"WASD".IndexOf(b.gameObject.name.Replace("Button", "").LastOrDefault()))
                     .ToArray();
             }
             else
@@ -1165,6 +1166,14 @@ public class SoundEquipmentMenuController : MonoBehaviour
                 // no-op.
                 wasdButtons = new Button[0];
             }
+        }
+
+        // A controller on a root object, as DontDestroyOnLoad needs, has no siblings to detect and
+        // keeps the references set in the Inspector or through the setters.
+        if (transform.parent == null)
+        {
+            LogDetectedComponents();
+            return;
         }
 
         // プレハブ選択パネルの検出を強化
@@ -1220,9 +1229,11 @@ public class SoundEquipmentMenuController : MonoBehaviour
         // Takes the first Button under EffectSection, whichever it happens to be.
         selectUpwardAttackEffectButton = effectSection?.GetComponentInChildren<Button>();
         
-        // Replaces the Inspector value even when the lookup fails, which can turn a working
-        // reference into null.
-        startGameButton = transform.parent.Find("StartButton")?.GetComponent<Button>();
+        // Looked up only when the Inspector left it empty, so an assigned button elsewhere is kept.
+        if (startGameButton == null)
+        {
+            startGameButton = transform.parent.Find("StartButton")?.GetComponent<Button>();
+        }
         // ゲーム開始ボタンの検出を強化
         
         if (startGameButton == null)
@@ -1285,6 +1296,8 @@ public class SoundEquipmentMenuController : MonoBehaviour
 
         // プレイヤーコントローラーにキー別装備を渡す
         UpdatePlayerControllerEquipment(keyName, prefab);
+        // Re-checks the selections, so the button and error panel set up in Start follow each choice.
+        EnableStartButton();
     }
 
     private void UpdatePlayerControllerEquipment(string key, GameObject prefab)
@@ -1514,12 +1527,12 @@ public class SoundEquipmentMenuController : MonoBehaviour
     /// <returns>エラーメッセージ</returns>
     private string GenerateErrorMessage()
     {
-        // Example: with playerPrefabs non-empty and only W and D chosen, the message lists
+        // Example: with a player chosen and only W and D equipped, the message lists
         // "Aキーの装備" and "Sキーの装備".
         List<string> missingComponents = new List<string>();
 
         // プレイヤープレハブのチェック
-        if (playerPrefabs == null || playerPrefabs.Length == 0)
+        if (selectedPlayerPrefab == null)
             missingComponents.Add("プレイヤープレハブ");
 
         // 各装備スロットのチェック
@@ -1591,7 +1604,7 @@ public class SoundEquipmentMenuController : MonoBehaviour
     private bool AreAllRequiredSelectionsMade()
     {
         // プレイヤープレハブとすべての装備スロットが選択されているかチェック
-        bool playerPrefabSelected = playerPrefabs != null && playerPrefabs.Length > 0;
+        bool playerPrefabSelected = selectedPlayerPrefab != null;
         // Ready only when all four slots are non-null. An empty slot list would count as ready.
         bool allEquipmentsSelected = equipmentSlots.All(slot => slot.currentPrefab != null);
 

@@ -61,12 +61,22 @@ namespace UnityEngine
 
         private IEnumerable<T> Own<T>() => components.Where(c => c.IsAlive).OfType<T>();
 
-        public T GetComponent<T>() => Own<T>().FirstOrDefault();
+        // As in the editor, a missing component comes back as a "fake null": an object of the
+        // asked type that equals null through UnityEngine.Object's == but not through ?? or ?.
+        public T GetComponent<T>() => Own<T>().FirstOrDefault() is T found ? found : FakeNull<T>();
         public T[] GetComponents<T>() => Own<T>().ToArray();
+
+        private T FakeNull<T>()
+        {
+            if (!typeof(Component).IsAssignableFrom(typeof(T)) || typeof(T).IsAbstract) return default;
+            var fake = (Component)Activator.CreateInstance(typeof(T), true);
+            (fake.owner, fake.destroyed) = (this, true);
+            return (T)(object)fake;
+        }
 
         public bool TryGetComponent<T>(out T component)
         {
-            component = GetComponent<T>();
+            component = Own<T>().FirstOrDefault();
             return component != null;
         }
 
@@ -74,7 +84,7 @@ namespace UnityEngine
         {
             for (Transform t = transform; t != null; t = t.parent)
             {
-                T found = t.gameObject.GetComponent<T>();
+                T found = t.gameObject.Own<T>().FirstOrDefault();
                 if (found != null) return found;
             }
             return default;

@@ -7,6 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ChordGame.Tests
@@ -38,6 +39,20 @@ namespace ChordGame.Tests
 
         private static Vector2Int[] Neighbours(Vector2Int c) =>
             new[] { new Vector2Int(c.x + 1, c.y), new Vector2Int(c.x - 1, c.y), new Vector2Int(c.x, c.y + 1), new Vector2Int(c.x, c.y - 1) };
+
+        private static string[] Equipped(PlayerController p) =>
+            new[] { p.upwardAttackEffectPrefab, p.leftAttackEffectPrefab, p.downwardAttackEffectPrefab, p.rightAttackEffectPrefab }.Select(g => g.name).ToArray();
+
+        private static Button Named(string name) => Game.FindAll<Button>().Single(b => b.name == name);
+
+        // From the start menu, loads the sound equipment menu up to its Awake, so that a test can lay
+        // it out as another scene file would before its Start runs.
+        private static SoundEquipmentMenuController MenuBeforeStart()
+        {
+            SceneManager.LoadScene("SoundEquipmentMenu");
+            EngineHost.Step();
+            return Game.Find<SoundEquipmentMenuController>();
+        }
 
         [Fact]
         public void EnemyChasesThePlayerDashesJumpsAndAttacksOnANoteAndShrinksBeforeItsOwnAttack()
@@ -163,6 +178,7 @@ namespace ChordGame.Tests
         public void StartMenuFadesInSoundsOnHoverAndClickStartsAndQuits()
         {
             using var game = new Game();
+            // The menu's canvas has no CanvasGroup or AudioSource of its own: MenuController adds them
             CanvasGroup group = Game.Find<CanvasGroup>();
             Assert.True(group.alpha < 0.1f);
             EngineHost.Wait(0.25f);
@@ -216,8 +232,6 @@ namespace ChordGame.Tests
                 Assert.True(EngineHost.Click("EquipButton_" + chosen[i]));
                 Assert.False(panel.activeSelf);
             }
-            string[] Equipped(PlayerController p) =>
-                new[] { p.upwardAttackEffectPrefab, p.leftAttackEffectPrefab, p.downwardAttackEffectPrefab, p.rightAttackEffectPrefab }.Select(g => g.name).ToArray();
             Assert.Equal(chosen, Equipped(menuPlayer));
 
             Assert.True(EngineHost.Click("StartButton"));
@@ -232,9 +246,10 @@ namespace ChordGame.Tests
         }
 
         [Theory]
-        [InlineData("", "W A S D")] // Start disabled by the check made when the menu opens
-        [InlineData("WD", "A S")]   // choosing the player enables Start; the click itself is refused
-        public void EquipmentMenuRefusesStartListingWhatIsMissing(string equippedKeys, string missing)
+        [InlineData("", false, "プレイヤープレハブ W A S D")] // Start disabled by the check made when the menu opens
+        [InlineData("WASD", false, "プレイヤープレハブ")]     // each choice checks again: only the player is left
+        [InlineData("WD", true, "A S")]                       // choosing the player enables Start; the click itself is refused
+        public void EquipmentMenuRefusesStartListingWhatIsMissing(string equippedKeys, bool choosePlayer, string missing)
         {
             using var game = new Game(null, "SoundEquipmentMenu");
             foreach (char key in equippedKeys)
@@ -242,7 +257,7 @@ namespace ChordGame.Tests
                 Assert.True(EngineHost.Click(new[] { "1WButton", "2AButton", "3SButton", "4DButton" }["WASD".IndexOf(key)]));
                 Assert.True(EngineHost.Click("EquipButton_PianoC"));
             }
-            if (equippedKeys == "") Assert.False(EngineHost.Click("StartButton"));
+            if (!choosePlayer) Assert.False(EngineHost.Click("StartButton"));
             else
             {
                 Assert.True(EngineHost.Click("PlayerPrefab_0"));
@@ -253,7 +268,53 @@ namespace ChordGame.Tests
             Assert.Equal("SoundEquipmentMenu", SceneManager.GetActiveScene().name);
             TextMeshProUGUI error = Game.FindAll<TextMeshProUGUI>().Single(t => t.name == "ErrorText");
             Assert.True(error.gameObject.activeInHierarchy);
-            Assert.Equal("ゲーム開始前に以下を選択してください:\n- " + string.Join("\n- ", missing.Split(' ').Select(k => k + "キーの装備")), error.text);
+            Assert.Equal("ゲーム開始前に以下を選択してください:\n- " + string.Join("\n- ", missing.Split(' ').Select(k => k.Length > 1 ? k : k + "キーの装備")), error.text);
+        }
+
+        [Fact]
+        public void EquipmentMenuWithPlainKeyButtonNamesAndAnAssignedStartButtonOfAnotherName()
+        {
+            using var game = new Game();
+            MenuBeforeStart();
+            foreach (string key in new[] { "1WButton", "2AButton", "3SButton", "4DButton" }) Named(key).name = key.Substring(1);
+            Named("StartButton").name = "PlayButton";
+            EngineHost.Step();
+            string[] chosen = { "BassG", "LockOnA", "PianoC", "GuitarE" };
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.True(EngineHost.Click("WASD"[i] + "Button"));
+                Assert.True(EngineHost.Click("EquipButton_" + chosen[i]));
+            }
+            Assert.Equal(chosen, Equipped(Game.Find<PlayerController>()));
+
+            Assert.True(EngineHost.Click("PlayerPrefab_0"));
+            Assert.True(EngineHost.Click("PlayButton"));
+            EngineHost.Step();
+            Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void EquipmentMenuOnARootObjectStartsAndGivesWayWhenTheMenuIsLoadedAgain()
+        {
+            using var game = new Game();
+            SoundEquipmentMenuController kept = MenuBeforeStart();
+            // On its own root object, kept across loads, with its key buttons and grid set as in the Inspector
+            kept.transform.SetParent(null);
+            UnityEngine.Object.DontDestroyOnLoad(kept.gameObject);
+            kept.wasdButtons = new[] { "1WButton", "2AButton", "3SButton", "4DButton" }.Select(Named).ToArray();
+            kept.prefabGridLayout = Game.Find<GridLayoutGroup>();
+            EngineHost.Step();
+            Assert.False(EngineHost.Click("StartButton"));
+            Assert.True(EngineHost.Click("1WButton"));
+            Assert.True(EngineHost.Click("EquipButton_PianoC"));
+            Assert.Equal("PianoC", Game.Find<PlayerController>().upwardAttackEffectPrefab.name);
+
+            // Back from a game: the menu scene's own controller takes over
+            game.Load("SoundEquipmentMenu");
+            EngineHost.Step();
+            Assert.True(kept == null);
+            Assert.True(EngineHost.Click("1WButton"));
+            Assert.True(EngineHost.Click("EquipButton_PianoC"));
         }
 
         [Fact]

@@ -58,9 +58,10 @@ namespace ChordGame.Enemies
             Debug.Log($"敵がダメージを受けました。残り体力: {currentHealth}");
 
             // 体力が0以下になったら敵を撃破
-            if (currentHealth <= 0)
+            // Only the hit that takes health from above 0 to 0 or below calls Die, so hits landing
+            // before the destroy takes effect don't die again.
+            if (currentHealth <= 0 && currentHealth + damageAmount > 0)
             {
-                // Every further hit at 0 or below calls Die again before the destroy takes effect.
                 Die();
             }
         }
@@ -70,9 +71,9 @@ namespace ChordGame.Enemies
             // 死亡時の効果音
             if (deathSound != null && audioSource != null)
             {
-                // The clip is played on this object's source, which is destroyed at the end of
-                // this method, so it may be cut short.
-                audioSource.PlayOneShot(deathSound);
+                // Played at this position rather than on this object's source, which is destroyed
+                // at the end of this method and would cut it short.
+                AudioSource.PlayClipAtPoint(deathSound, transform.position);
             }
 
             // スコア加算処理

@@ -170,9 +170,9 @@ namespace ChordGame.Player
                     // PingPong moves blink from 0 to 1 and back every 1/blinkSpeed seconds; at
                     // speed 2 a full cycle takes one second.
                     float blink = Mathf.PingPong(Time.time * blinkSpeed, 1f);
-                    // Lerping from the current colour toward lowHealthColor each frame pulls the
-                    // bar toward that colour, overriding the gradient while health stays low.
-                    image.color = Color.Lerp(image.color, lowHealthColor, blink);
+                    // Lerping from the gradient colour for the current health toward lowHealthColor
+                    // makes the bar blink between the two while health stays low.
+                    image.color = Color.Lerp(healthColorGradient.Evaluate(currentHealth / maxHealth), lowHealthColor, blink);
                 }
             }
         }
