@@ -141,8 +141,8 @@ public class AttackEffectCollider : MonoBehaviour
         Debug.Log($"[AttackEffectCollider] Is Prefab Instance: {gameObject.scene.name == ""}");
         
         // シーンのパスを取得
-        string prefabPath = gameObject.scene.path;
-        Debug.Log($"[AttackEffectCollider] Scene Path: {prefabPath}");
+        string scenePath = gameObject.scene.path;
+        Debug.Log($"[AttackEffectCollider] Scene Path: {scenePath}");
     }
 
     /// <summary>
@@ -707,10 +707,10 @@ public class AttackEffectCollider : MonoBehaviour
         }
 
         // インターバル情報をログ出力（デバッグ用）
-        Debug.Log($"インターバル情報: 攻撃ノート={attackNote.midiNote}, 差={NoteComparer.Kore}");
+        Debug.Log($"インターバル情報: 攻撃ノート={attackNote.midiNote}, 差={NoteComparer.LastIntervalDifference}");
         
         // エフェクトを表示する場合は、ShowIntervalEffectメソッドを呼び出す
-        ShowIntervalEffect(Color.white, transform.position, NoteComparer.Kore);
+        ShowIntervalEffect(Color.white, transform.position, NoteComparer.LastIntervalDifference);
     }
 
     /// <summary>
@@ -719,7 +719,7 @@ public class AttackEffectCollider : MonoBehaviour
     public void ShowIntervalEffect(Color effectColor, Vector3 effectPosition, int intervalDifference)
     {
         // インターバルの差から色を決定（0-11の範囲に正規化）
-        int normalizedInterval = Math.Abs(NoteComparer.Kore % 12);
+        int normalizedInterval = Math.Abs(NoteComparer.LastIntervalDifference % 12);
 
         // Get interval quality based on the interval difference
         string intervalQuality = GetIntervalQuality(normalizedInterval);

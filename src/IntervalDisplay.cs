@@ -287,7 +287,7 @@ public void OnNotePlay(
         // Same naming rule as CreateFromMidiNote. midiNote must not be negative.
         int noteIndex = midiNote % 12;
         int octave = midiNote / 12 - 1;
-        string transposedMidiName = $"{noteNames[noteIndex]}{octave}";
+        string midiNoteName = $"{noteNames[noteIndex]}{octave}";
 
         // WASD音符名の取得
         string wasdNoteName = wasdNoteData != null ? wasdNoteData.NoteName : "未設定";
@@ -298,14 +298,14 @@ public void OnNotePlay(
         // 詳細表示の生成
         string displayText = displayType == IntervalType.DetailedInterval
             ? $"音程詳細:\n" +
-              $"音符: {transposedMidiName}(MIDI) → {wasdNoteName}(WASD)\n" +
+              $"音符: {midiNoteName}(MIDI) → {wasdNoteName}(WASD)\n" +
               $"半音差: {intervalDifference}\n" +
               $"音程の質: {interval}\n" +
               $"精度: {GetIntervalQuality(intervalDifference)}"
             : string.Empty;
 
         Debug.Log($"[IntervalDisplay] 音程表示:\n" +
-                  $"  MIDI音符: {transposedMidiName}\n" +
+                  $"  MIDI音符: {midiNoteName}\n" +
                   $"  WASD音符: {wasdNoteName}\n" +
                   $"  半音差: {intervalDifference}\n" +
                   $"  音程: {interval}");

@@ -62,7 +62,7 @@ public class NoteComparer : MonoBehaviour
     /// Last absolute semitone distance between the attack note and a score note on a channel other
     /// than 0.
     /// </summary>
-    public static int Kore { get; private set; }
+    public static int LastIntervalDifference { get; private set; }
 
     void Start()
     {
@@ -200,7 +200,7 @@ public class NoteComparer : MonoBehaviour
             // either way.
             int intervalDifference = Mathf.Abs(midiNoteValue - wasdMidiNote);
 
-            Kore = intervalDifference;
+            LastIntervalDifference = intervalDifference;
 
             // NoteData から IntervalDisplay.NoteData への変換
             IntervalDisplay.NoteData convertedNoteData = ConvertToIntervalDisplayNoteData(wasdNote);

@@ -1148,12 +1148,12 @@ public class SoundEquipmentMenuController : MonoBehaviour
         if (transform.parent != null)
         {
             // Only the direct parent is searched for a WASDSection component.
-            WASDSection WasdSection;
-            if (transform.parent.TryGetComponent(out WasdSection))
+            WASDSection wasdSection;
+            if (transform.parent.TryGetComponent(out wasdSection))
             {
                 // Put in W, A, S, D order by the letter before "Button" (as in "WButton" or
                 // "1WButton"), the order SetupWasdButtons maps to keys; other buttons go last.
-                wasdButtons = WasdSection.GetComponentsInChildren<Button>()
+                wasdButtons = wasdSection.GetComponentsInChildren<Button>()
                     .Where(b => b.gameObject.name.EndsWith("Button"))
                     .OrderBy(b => (uint)"WASD".IndexOf(b.gameObject.name.Replace("Button", "").LastOrDefault()))
                     .ToArray();

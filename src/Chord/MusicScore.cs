@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using MusicalNoteExtended = MidiRhythmLoader.NoteName;
+using NoteName = MidiRhythmLoader.NoteName;
 
 namespace Chord
 {
@@ -91,7 +91,7 @@ namespace Chord
                         velocity = note.velocity,
                         startTime = measure.startTime + note.beatPosition * (measure.endTime - measure.startTime),
                         endTime = measure.startTime + (note.beatPosition + note.duration) * (measure.endTime - measure.startTime),
-                        pitch = ((MusicalNoteExtended)note.note).ToString()
+                        pitch = ((NoteName)note.note).ToString()
                     };
                     events.Add(noteEvent);
                 }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MusicalNoteExtended = MidiRhythmLoader.NoteName;
+using NoteName = MidiRhythmLoader.NoteName;
 
 namespace Chord
 {
@@ -42,8 +42,8 @@ namespace Chord
 
         public override string ToString()
         {
-            // note値をMusicalNoteExtendedに変換して名前を取得
-            return ((MusicalNoteExtended)note).ToString();
+            // note値をNoteNameに変換して名前を取得
+            return ((NoteName)note).ToString();
         }
 
         // 音符の値を取得するメソッド

@@ -61,7 +61,7 @@ namespace ChordGame.Tests
 
             Assert.Contains("半音差: 9\n音程の質: 長6度\n精度: 大きく異なる", IntervalText.text);
             AssertColor(Color.magenta, IntervalText.color);
-            Assert.Equal(9, NoteComparer.Kore);
+            Assert.Equal(9, NoteComparer.LastIntervalDifference);
             Transform effect = Game.FindAll<Transform>().Single(t => t.name == "HitEffect(Clone)");
             Assert.Equal(1.9f, effect.localScale.x, 4);
             Assert.Contains("品質: Major Sixth |   色: RGBA(0.500, 0.000, 0.500, 1.000)", game.Log);
