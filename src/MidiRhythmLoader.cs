@@ -471,11 +471,9 @@ public class MidiRhythmLoader : MonoBehaviour
 
         // Sorting the whole score is O(n log n) per call; when distances are equal, OrderBy keeps
         // the earlier note.
-        var nearestNote = musicScore
+        return musicScore
             .OrderBy(note => Mathf.Abs(note.StartTime - attackTime))
             .FirstOrDefault();
-
-        return nearestNote;
     }
 
     // 現在再生中の音符を取得するメソッド

@@ -1516,8 +1516,7 @@ public class SoundEquipmentMenuController : MonoBehaviour
         // エラーメッセージの生成
         if (showError)
         {
-            string errorMessage = GenerateErrorMessage();
-            errorNotificationText.text = errorMessage;
+            errorNotificationText.text = GenerateErrorMessage();
         }
     }
 

@@ -84,7 +84,7 @@ namespace Chord
                                note.note,
                                note.beatPosition,
                                note.duration,
-                               (float)note.velocity
+                               note.velocity
                                ),
                         beatPosition = note.beatPosition,
                         duration = note.duration,
