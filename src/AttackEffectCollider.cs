@@ -77,7 +77,7 @@ public class AttackEffectCollider : MonoBehaviour
         Miss
     }
 
-    // 追加したパブリック参照
+    // パブリック参照
     public GameObject perfectEffectPrefab;  // パフェクトエフェクトのプレハブ
     private RhythmManager.RhythmJudgement currentJudgement = RhythmManager.RhythmJudgement.Miss;
 
@@ -132,7 +132,7 @@ public class AttackEffectCollider : MonoBehaviour
         Debug.Log($"[AttackEffectCollider] Collider setup complete. Box: {useBoxCollider}, Circle: {useCircleCollider}");
     }
 
-    // オブジェクトの初期値をログに記録する新しいメソッド
+    // オブジェクトの初期値をログに記録するメソッド
     private void LogInitialValues()
     {
         Debug.Log($"[AttackEffectCollider] Object Name: {gameObject.name}");
@@ -357,7 +357,7 @@ public class AttackEffectCollider : MonoBehaviour
         {
             Debug.Log($"[AttackEffectCollider] Enemy layer detected: {other.gameObject.name}");
 
-            // EnemyHealthコンポーネントの取得方法を改善
+            // EnemyHealthコンポーネントの取得
             ChordGame.Enemies.EnemyHealth enemyHealth = null;
 
             // オブジェクト上の全てのコンポーネントをリストアップ
@@ -611,7 +611,7 @@ public class AttackEffectCollider : MonoBehaviour
         get { return GetDamage(); }
     }
 
-    // 現在のダメージを取得するメソッドを追加
+    // 現在のダメージを取得するメソッド
     private float GetDamage()
     {
         return baseDamage;

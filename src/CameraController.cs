@@ -29,7 +29,7 @@ public class CameraController : MonoBehaviour
             }
         }
 
-        // カメラの目標位置を計算（境界制限を追加）
+        // カメラの目標位置を計算
         Vector3 desiredPosition = playerTransform.position + offset;
         desiredPosition.x = Mathf.Clamp(desiredPosition.x, minX, maxX);
         desiredPosition.y = Mathf.Clamp(desiredPosition.y, minY, maxY);

@@ -209,7 +209,7 @@ public void OnNotePlay(
                   $"  Note Data Count: {noteDataList?.Count ?? 0}\n" +
                   $"  Now Attack Note: {CurrentNowAttackNote}");
 
-        // 追加のデバッグ：noteDataListの中身を出力
+        // noteDataListの中身を出力
         if (noteDataList != null)
         {
             Debug.Log("[IntervalDisplay] NoteDataList の内容:");

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Melanchall.DryWetMidi.Core;
-using Melanchall.DryWetMidi.Interaction;  // MIDIライブラリを追加
+using Melanchall.DryWetMidi.Interaction;
 using UnityEngine.SceneManagement;
 using Melanchall.DryWetMidi.Multimedia;
 
@@ -60,7 +60,7 @@ public class MidiRhythmLoader : MonoBehaviour
     private List<NoteEvent> musicScore = new List<NoteEvent>();
     private TempoMap tempoMap;
 
-    // MIDIファイルのパスを設定する新しいメソッド
+    // MIDIファイルのパスを設定するメソッド
     public void SetMidiFilePath(string filePath)
     {
         midiFilePath = filePath;
@@ -336,7 +336,7 @@ public class MidiRhythmLoader : MonoBehaviour
         // 音符のチェックと再生
         CheckAndTriggerNotes(currentTime);
 
-        // デバッグ情報の強化
+        // デバッグ情報
         if (enableDetailedLogging)
         {
             DebugNoteTriggering(currentTime);
@@ -409,7 +409,7 @@ public class MidiRhythmLoader : MonoBehaviour
         ).ToList();
     }
 
-    // 特定の範囲内の音符を取得する新しいメソッド
+    // 特定の範囲内の音符を取得するメソッド
     public List<NoteEvent> GetNotesAtTimeRange(float startTime, float endTime)
     {
         return musicScore.Where(note =>
@@ -531,7 +531,7 @@ public class MidiRhythmLoader : MonoBehaviour
         }
     }
 
-    // 指定した時間範囲内の音符をログに出力する新しいデバッグ用メソッド
+    // 指定した時間範囲内の音符をログに出力するデバッグ用メソッド
     public void DisplayNotesInTimeRange(float startTime, float endTime)
     {
         var notesInRange = GetNotesInTimeRange(startTime, endTime);
@@ -554,7 +554,7 @@ public class MidiRhythmLoader : MonoBehaviour
 
     void Start()
     {
-        // NotePlayイベントのデバッグを強化
+        // NotePlayイベントのデバッグ
         OnNotePlay += (note, actualTime) =>
         {
             // 超詳細なデバッグ出力

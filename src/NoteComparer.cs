@@ -271,7 +271,7 @@ public class NoteComparer : MonoBehaviour
     }
 
     /// <summary>
-    /// より鮮明なログを生成するための新しいログメソッド
+    /// より鮮明なログを生成するためのログメソッド
     /// </summary>
     private void LogDetailedAttackInfo(NoteMatchData matchData)
     {

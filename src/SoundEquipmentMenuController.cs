@@ -1005,7 +1005,7 @@ public class SoundEquipmentMenuController : MonoBehaviour
         // 選択されたキーのインデックスを保存
         currentKeyIndex = index;
 
-        // プレハブグリッドをクリア (nullチェックを追加)
+        // プレハブグリッドをクリア
         if (prefabGridLayout != null)
         {
             foreach (Transform child in prefabGridLayout.transform)
@@ -1144,7 +1144,7 @@ public class SoundEquipmentMenuController : MonoBehaviour
         // プレイヤーコントローラーのリファレンスを自動で検出
         playerController = FindFirstObjectByType<PlayerController>();
 
-        // UI要素の検出を強化
+        // UI要素の検出
         if (transform.parent != null)
         {
             // Only the direct parent is searched for a WASDSection component.
@@ -1176,7 +1176,7 @@ public class SoundEquipmentMenuController : MonoBehaviour
             return;
         }
 
-        // プレハブ選択パネルの検出を強化
+        // プレハブ選択パネルの検出
         prefabSelectionPanel = transform.parent.Find("PrefabSelectionPanel")?.gameObject;
         if (prefabSelectionPanel != null)
         {
@@ -1234,7 +1234,7 @@ public class SoundEquipmentMenuController : MonoBehaviour
         {
             startGameButton = transform.parent.Find("StartButton")?.GetComponent<Button>();
         }
-        // ゲーム開始ボタンの検出を強化
+        // ゲーム開始ボタンの検出
         
         if (startGameButton == null)
         {
