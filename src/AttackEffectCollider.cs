@@ -77,7 +77,7 @@ public class AttackEffectCollider : MonoBehaviour
         Miss
     }
 
-    // 追加したパブリック参照
+    // パブリック参照
     public GameObject perfectEffectPrefab;  // パフェクトエフェクトのプレハブ
     private RhythmManager.RhythmJudgement currentJudgement = RhythmManager.RhythmJudgement.Miss;
 
@@ -132,7 +132,7 @@ public class AttackEffectCollider : MonoBehaviour
         Debug.Log($"[AttackEffectCollider] Collider setup complete. Box: {useBoxCollider}, Circle: {useCircleCollider}");
     }
 
-    // オブジェクトの初期値をログに記録する新しいメソッド
+    // オブジェクトの初期値をログに記録するメソッド
     private void LogInitialValues()
     {
         Debug.Log($"[AttackEffectCollider] Object Name: {gameObject.name}");
@@ -141,8 +141,8 @@ public class AttackEffectCollider : MonoBehaviour
         Debug.Log($"[AttackEffectCollider] Is Prefab Instance: {gameObject.scene.name == ""}");
         
         // シーンのパスを取得
-        string prefabPath = gameObject.scene.path;
-        Debug.Log($"[AttackEffectCollider] Scene Path: {prefabPath}");
+        string scenePath = gameObject.scene.path;
+        Debug.Log($"[AttackEffectCollider] Scene Path: {scenePath}");
     }
 
     /// <summary>
@@ -357,7 +357,7 @@ public class AttackEffectCollider : MonoBehaviour
         {
             Debug.Log($"[AttackEffectCollider] Enemy layer detected: {other.gameObject.name}");
 
-            // EnemyHealthコンポーネントの取得方法を改善
+            // EnemyHealthコンポーネントの取得
             ChordGame.Enemies.EnemyHealth enemyHealth = null;
 
             // オブジェクト上の全てのコンポーネントをリストアップ
@@ -611,7 +611,7 @@ public class AttackEffectCollider : MonoBehaviour
         get { return GetDamage(); }
     }
 
-    // 現在のダメージを取得するメソッドを追加
+    // 現在のダメージを取得するメソッド
     private float GetDamage()
     {
         return baseDamage;
@@ -707,10 +707,10 @@ public class AttackEffectCollider : MonoBehaviour
         }
 
         // インターバル情報をログ出力（デバッグ用）
-        Debug.Log($"インターバル情報: 攻撃ノート={attackNote.midiNote}, 差={NoteComparer.Kore}");
+        Debug.Log($"インターバル情報: 攻撃ノート={attackNote.midiNote}, 差={NoteComparer.LastIntervalDifference}");
         
         // エフェクトを表示する場合は、ShowIntervalEffectメソッドを呼び出す
-        ShowIntervalEffect(Color.white, transform.position, NoteComparer.Kore);
+        ShowIntervalEffect(Color.white, transform.position, NoteComparer.LastIntervalDifference);
     }
 
     /// <summary>
@@ -719,7 +719,7 @@ public class AttackEffectCollider : MonoBehaviour
     public void ShowIntervalEffect(Color effectColor, Vector3 effectPosition, int intervalDifference)
     {
         // インターバルの差から色を決定（0-11の範囲に正規化）
-        int normalizedInterval = Math.Abs(NoteComparer.Kore % 12);
+        int normalizedInterval = Math.Abs(NoteComparer.LastIntervalDifference % 12);
 
         // Get interval quality based on the interval difference
         string intervalQuality = GetIntervalQuality(normalizedInterval);

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using MusicalNoteExtended = MidiRhythmLoader.NoteName;
+using NoteName = MidiRhythmLoader.NoteName;
 
 namespace Chord
 {
@@ -84,14 +84,14 @@ namespace Chord
                                note.note,
                                note.beatPosition,
                                note.duration,
-                               (float)note.velocity
+                               note.velocity
                                ),
                         beatPosition = note.beatPosition,
                         duration = note.duration,
                         velocity = note.velocity,
                         startTime = measure.startTime + note.beatPosition * (measure.endTime - measure.startTime),
                         endTime = measure.startTime + (note.beatPosition + note.duration) * (measure.endTime - measure.startTime),
-                        pitch = ((MusicalNoteExtended)note.note).ToString()
+                        pitch = ((NoteName)note.note).ToString()
                     };
                     events.Add(noteEvent);
                 }
